@@ -1,0 +1,11 @@
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+using System.Windows.Forms;
+using System.Drawing.Imaging;
+using Dorrilin.orzEngine;
+using Dorrilin.Util;
+using G = Dorrilin.orzEngine.GlobalVariables;
+
+namespace Dorrilin.Graphical
+{
+}

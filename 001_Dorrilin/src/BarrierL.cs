@@ -58,9 +58,9 @@ namespace Dorrilin
                     // Attack at or below 0 means the shot is used up. This is checked before
                     // leaving the screen, so a shot that is both spent and off-screen counts as a
                     // crash.
-                    if (Attack <= 0) return PlayerShotHelper.CommitResult.DropByCrash;
-                    if (!InScreen() || Age == 2) return PlayerShotHelper.CommitResult.DropByEscape;
-                    return PlayerShotHelper.CommitResult.ContinueExisting;
+                    if (Attack <= 0) return CommitResult.DropByCrash;
+                    if (!InScreen() || Age == 2) return CommitResult.DropByEscape;
+                    return CommitResult.ContinueExisting;
                 }
 
                 public override void Draw(ShapeRenderer sr)

@@ -106,15 +106,15 @@ namespace Dorrilin
             /// </summary>
             public void UpdateInputMappings(Dorrilin.orzEngine.Engine engine)
             {
-                engine.UpdatePadMapping((uint)GameAxis.Shot, ButtonShot);
-                engine.UpdatePadMapping((uint)GameAxis.Barrier, ButtonBarrier);
-                engine.UpdatePadMapping((uint)GameAxis.Next, ButtonNext);
-                engine.UpdatePadMapping((uint)GameAxis.Escape, ButtonEscape);
+                engine.UpdatePadMapping((uint)GameActions.Shot, ButtonShot);
+                engine.UpdatePadMapping((uint)GameActions.Barrier, ButtonBarrier);
+                engine.UpdatePadMapping((uint)GameActions.Next, ButtonNext);
+                engine.UpdatePadMapping((uint)GameActions.Escape, ButtonEscape);
 
-                engine.UpdateKeyMapping((uint)GameAxis.Shot, KeyShot);
-                engine.UpdateKeyMapping((uint)GameAxis.Barrier, KeyBarrier);
-                engine.UpdateKeyMapping((uint)GameAxis.Next, KeyNext);
-                engine.UpdateKeyMapping((uint)GameAxis.Escape, KeyEscape);
+                engine.UpdateKeyMapping((uint)GameActions.Shot, KeyShot);
+                engine.UpdateKeyMapping((uint)GameActions.Barrier, KeyBarrier);
+                engine.UpdateKeyMapping((uint)GameActions.Next, KeyNext);
+                engine.UpdateKeyMapping((uint)GameActions.Escape, KeyEscape);
             }
         }
 

@@ -307,6 +307,60 @@ namespace Dorrilin
                 BoundingBox = Rectangle.Empty;
                 return;
             }
+
+            /// <summary>
+            /// Whether the two shapes overlap: the bounding boxes first, then the shapes
+            /// themselves (a rectangle turned by Rotation radians about its centre).
+            /// </summary>
+            public bool Intersects(ref CollisionInfo other)
+            {
+                if (Type == CollisionShapeType.Disabled || other.Type == CollisionShapeType.Disabled)
+                    return false;
+                Rectangle a = BoundingBox, b = other.BoundingBox;
+                if (a.X > b.X + b.Width || b.X > a.X + a.Width || a.Y > b.Y + b.Height || b.Y > a.Y + a.Height)
+                    return false;
+                if (Type == CollisionShapeType.Rect && other.Type == CollisionShapeType.Rect)
+                    return !Separated(Rect, other.Rect) && !Separated(other.Rect, Rect);
+                if (other.Type == CollisionShapeType.Rect)
+                    return other.Intersects(ref this);
+                // Now other is a dot or a circle: its distance to this shape against its radius.
+                Vector2 p = other.Type == CollisionShapeType.Dot ? other.Dot.Center : other.Circle.Center;
+                float r = other.Type == CollisionShapeType.Dot ? 0f : other.Circle.Radius;
+                switch (Type)
+                {
+                    case CollisionShapeType.Dot: return (p - Dot.Center).Length() <= r;
+                    case CollisionShapeType.Circle: return (p - Circle.Center).Length() <= r + Circle.Radius;
+                }
+                Vector2 local = Rotate(p - Rect.Center, -Rect.Rotation);
+                float hw = Rect.Rectangle.Width * 0.5f, hh = Rect.Rectangle.Height * 0.5f;
+                Vector2 nearest = new Vector2(Math.Max(-hw, Math.Min(hw, local.X)), Math.Max(-hh, Math.Min(hh, local.Y)));
+                return (local - nearest).Length() <= r;
+            }
+
+            private static Vector2 Rotate(Vector2 v, float angle)
+            {
+                float c = (float)Math.Cos(angle), s = (float)Math.Sin(angle);
+                return new Vector2(v.X * c - v.Y * s, v.X * s + v.Y * c);
+            }
+
+            /// <summary>
+            /// True when an axis of a separates the two rectangles.
+            /// </summary>
+            private static bool Separated(RectInfo a, RectInfo b)
+            {
+                Vector2 d = b.Center - a.Center;
+                for (int axis = 0; axis < 2; axis++)
+                {
+                    Vector2 n = Rotate(axis == 0 ? new Vector2(1, 0) : new Vector2(0, 1), a.Rotation);
+                    float ra = (axis == 0 ? a.Rectangle.Width : a.Rectangle.Height) * 0.5f;
+                    Vector2 bx = Rotate(new Vector2(b.Rectangle.Width * 0.5f, 0), b.Rotation);
+                    Vector2 by = Rotate(new Vector2(0, b.Rectangle.Height * 0.5f), b.Rotation);
+                    float rb = Math.Abs(bx.X * n.X + bx.Y * n.Y) + Math.Abs(by.X * n.X + by.Y * n.Y);
+                    if (Math.Abs(d.X * n.X + d.Y * n.Y) > ra + rb)
+                        return true;
+                }
+                return false;
+            }
         }
         #endregion
     }

@@ -152,7 +152,9 @@ namespace Dorrilin.orzEngine {
 				hasPad = true;
 			}
 			for (int axis = 0; axis < NumAxes; axis++) {
-				bool held = _keyMapping[axis] != Keys.None && _keysHeld.Contains(_keyMapping[axis]);
+				// A key pressed and released between two updates still counts for one update.
+				Keys key = _keyMapping[axis];
+				bool held = key != Keys.None && (_keysHeld.Contains(key) || _keysDown.Contains(key));
 				if (hasPad) {
 					switch (axis) {
 						case 0: held |= pad.Y < -AxisThreshold; break;

@@ -44,6 +44,24 @@ namespace Microsoft.DirectX
         public override string ToString() { return string.Format("X: {0} Y: {1}", X, Y); }
     }
 
+    public struct Vector3
+    {
+        public float X;
+        public float Y;
+        public float Z;
+
+        public Vector3(float valueX, float valueY, float valueZ)
+        {
+            X = valueX;
+            Y = valueY;
+            Z = valueZ;
+        }
+
+        public static Vector3 operator +(Vector3 left, Vector3 right) { return new Vector3(left.X + right.X, left.Y + right.Y, left.Z + right.Z); }
+        public static Vector3 operator -(Vector3 left, Vector3 right) { return new Vector3(left.X - right.X, left.Y - right.Y, left.Z - right.Z); }
+        public static Vector3 operator *(float left, Vector3 right) { return new Vector3(left * right.X, left * right.Y, left * right.Z); }
+    }
+
     public struct Matrix
     {
         public float M11, M12, M13, M14;

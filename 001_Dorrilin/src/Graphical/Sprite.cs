@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 using Dorrilin.orzEngine;
 using Dorrilin.Util;
-using G = Dorrilin.orzEngine.GlobalVariables;
 
 namespace Dorrilin.Graphical
 {

@@ -5,33 +5,6 @@ using Microsoft.DirectX;
 
 namespace Dorrilin.Historica
 {
-    /// <summary>
-    /// Each class carries at most one of these; it is read by GetAttribute below.
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
-    public sealed class BackGroundInfoAttribute : Attribute
-    {
-        public readonly BackGroundType Type;
-        public readonly string Name;
-        public readonly string ShapeName;
-
-        public BackGroundInfoAttribute(BackGroundType Type, string ShapeName)
-        {
-            this.Type = Type;
-            Name = Type.ToString();
-            this.ShapeName = ShapeName;
-        }
-
-        public static BackGroundInfoAttribute GetAttribute(System.Type t)
-        {
-            // Only attributes declared on t itself are found, because inherit is false. Returns
-            // null when t carries none.
-            object[] attribute = t.GetCustomAttributes(typeof(BackGroundInfoAttribute), false);
-            if (attribute.Length <= 0) { return null; }
-            return attribute[0] as BackGroundInfoAttribute;
-        }
-    }
-	
 	/// <summary>
 	///  背景オブジェクトの構造体
 	/// </summary>

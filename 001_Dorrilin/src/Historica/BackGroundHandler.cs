@@ -1,6 +1,4 @@
 using Microsoft.DirectX;
-using orzEngine;
-using Special;
 using System;
 
 namespace Dorrilin.Historica

@@ -1,6 +1,4 @@
 using Microsoft.DirectX;
-using orzEngine;
-using Special;
 using System;
 using System.Runtime.InteropServices;
 

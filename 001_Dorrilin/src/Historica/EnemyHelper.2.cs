@@ -1,16 +1,13 @@
 using Dorrilin.orzEngine;
-using Dorrilin.orzEngine.Graphical;
-using Dorrilin.orzEngine.Collision;
 using System.Windows.Forms;
 using Microsoft.DirectX;
-using G = Dorrilin.orzEngine.GlobalVariables;
 
 namespace Dorrilin.Historica
 {
 	/// <summary>
 	/// 敵をこのクラスを継承して作成します
 	/// </summary>
-	public abstract class EnemyHelper : GameObject
+	public abstract partial class EnemyHelper
 	{
 		/// <summary>
 		/// Lifeが減るときはこいつを呼ばないといけない(···メソッド分けろよ)

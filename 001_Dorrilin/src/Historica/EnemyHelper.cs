@@ -9,7 +9,7 @@ namespace Dorrilin.Historica
 	/// Shared enemy logic. Subclasses fill _size, _score, _maxlife and _gaugeSize in Construct, and
 	/// keep per-type state in the enemy's numbered slots.
 	/// </summary>
-	public abstract class EnemyHelper : HelperBase
+	public abstract partial class EnemyHelper : HelperBase
 	{
 		public Enemy _enemy;
 		#region 敵クラス情報の初期化

@@ -108,10 +108,12 @@ namespace Dorrilin.Historica
         [FieldOffset(16)] public float Direction;
         [FieldOffset(20)] public float Speed;
         /// <summary>
-        /// IsGhost occupies slot 6. Slots 7 to 13 have no named field and are free for Float7 to
-        /// FloatD or Int7 to IntD.
+        /// GhostOffsetAbsolute, GhostTargetID and GhostOffset are slots A, B and C. Slots 6 to 9
+        /// and D have no named field and are free for Float6 to Float9 and FloatD, or the Int ones.
         /// </summary>
-        [FieldOffset(24)] public bool IsGhost;
+        [FieldOffset(40)] public bool GhostOffsetAbsolute;
+        [FieldOffset(44)] public int GhostTargetID;
+        [FieldOffset(48)] public int GhostOffset;
 
         #region Blittable Data
 
@@ -258,6 +260,11 @@ namespace Dorrilin.Historica
         #endregion
 
         /// <summary>
+        /// A GhostTargetID of 0 marks a real shot; any other value makes it a ghost.
+        /// </summary>
+        public bool IsGhost { get { return GhostTargetID != 0; } }
+
+        /// <summary>
         /// 速度ベクトルを取得または設定します（DirectionとSpeedから算出）
         /// </summary>
         public Vector2 Velocity
@@ -276,199 +283,4 @@ namespace Dorrilin.Historica
             }
         }
       }
-
-
-	public abstract class EnemyShotHelper : HelperBase
-	{
-		public EnemyShot _enemyShot;
-
-		protected override ObjectType ObjectType
-		{
-			get { return ObjectType.EnemyShot; }
-		}
-			
-		/// <summary>
-		/// この弾のヘッダ
-		/// </summary>
-		public EnemyShotHeader _header
-		{
-			get
-			{
-				// UniqueID must be a valid index into the header table. The result is a struct
-				// copy, so changes to it are lost.
-				return Stage._EnemyShotHeaders[_enemyShot.UniqueID];
-			}
-		}
-
-		protected override int GetUniqueID()
-        {
-            return UniqueID;
-        }
-
-        /// <summary>
-        /// ショットのタイプ
-        /// </summary>
-        protected EnemyShotType Type
-        {
-            get { return _header.Type; }
-        }
-
-        /// <summary>
-        /// ユニークID
-        /// </summary>
-        public int UniqueID { get { return _enemyShot.UniqueID; } protected set { _enemyShot.UniqueID = value; } }
-
-        /// <summary>
-        /// 位置．アクセサ Xの
-        /// </summary>
-        protected float X { get { return _enemyShot.X; } set { _enemyShot.X = value; } }
-
-        /// <summary>
-        /// 位置．アクセサ Yの
-        /// </summary>
-        protected float Y { get { return _enemyShot.Y; } set { _enemyShot.Y = value; } }
-
-        /// <summary>
-        /// 速度ベクトルの方向
-        /// </summary>
-        protected float Direction { get { return _enemyShot.Direction; } set { _enemyShot.Direction = value; } }
-
-        /// <summary>
-        /// 速度ベクトルの長さ（進行スピード）
-        /// </summary>
-        protected float Speed { get { return _enemyShot.Speed; } set { _enemyShot.Speed = value; } }
-
-
-        /// <summary>
-        /// 位置
-        /// </summary>
-        protected Vector2 Position { get { return new Vector2(X, Y); } set { _enemyShot.Position = value; } }
-
-        /// <summary>
-        /// 速度ベクトル
-        /// </summary>
-        protected Vector2 Velocity { get { return _enemyShot.Velocity; } set { _enemyShot.Velocity = value; } }
-
-        /// <summary>
-        /// インスタンスの寿命（フレーム数）
-        /// </summary>
-        protected int Age { get { return _enemyShot.Age; } set { _enemyShot.Age = (ushort)value; } }
-		/// <summary>
-		/// 攻撃力
-		/// </summary>
-		protected ushort Attack { get { return _enemyShot.Attack; } set { _enemyShot.Attack = value; } }
-
-		/// <summary>
-		/// この弾が自機誘導ショットかどうか
-		/// </summary>
-		protected bool IsGhost { get { return _enemyShot.IsGhost; } set { _enemyShot.IsGhost = value; } }
-
-        /// <summary>
-        ///  インスタンスが引き続き存在するかどうかを判断し、操作します
-        /// </summary>
-        /// <param name="shot"></param>
-        public void CallbackCommit(ref EnemyShot shot)
-        {
-            // Nothing is written back to shot. ContinueExisting does nothing here, and only the
-            // drop results run Destruct.
-            _enemyShot = shot;
-
-            switch (Commit())
-            {
-            case CommitResult.DropByCrash:
-            case CommitResult.DropByEscape:
-                Destruct();
-                break;
-            }
-        }
-		/// <summary>
-		/// 引き続き当ショットが存在するかどうかを返します。継承したクラスで記述してください。
-		/// </summary>
-		public virtual CommitResult Commit()
-		{
-			// A subclass that does not override this is dropped as crashed at its first commit.
-			return CommitResult.DropByCrash;
-		}
-
-		/// <summary>
-		///  この抽象メソッドを継承したクラスは、ステージ中に出現した1フレーム毎に更新を行わなければなりません.
-		/// </summary>
-		public new abstract void Update();
-
-        /// <summary>
-        /// LoopIndex is valid only during Update and goes back to -1 afterwards.
-        /// </summary>
-        public void CallbackUpdate(ref EnemyShot shot, int index)
-        {
-			LoopIndex = index;
-            _enemyShot = shot;
-            // Age is raised before Update; it wraps to 0 after 65535.
-            Age += 1;
-            Update();
-            shot = _enemyShot;
-			LoopIndex = -1;
-        }
-
-        public void CallbackConstruct(ref EnemyShot shot)
-        {
-            // EnemyShot is a struct, so the copy must be written back or Construct's changes are
-            // lost.
-            _enemyShot = shot;
-            Construct();
-            shot = _enemyShot;
-        }
-
-		/// <summary>
-		///  このインスタンスがステージ中に出現し、行動を開始した時に呼ばれます
-		/// </summary>
-        public virtual void Construct() { }
-
-        public void CallbackDestruct(ref EnemyShot shot)
-        {
-            _enemyShot = shot;
-            Destruct();
-            shot = _enemyShot;
-        }
-
-		/// <summary>
-		/// このインスタンスがステージ中から消えた時に呼ばれます
-		/// </summary>
-		public virtual void Destruct() { }
-
-		/// <summary>
-		/// 敵ショットが持つコリジョンを登録する。すべて継承したクラスで記述してください。
-		/// </summary>
-		public abstract void SetCollision();
-
-		public void CallbackSetCollision(ref EnemyShot shot, int index)
-        {
-			LoopIndex = index;
-            _enemyShot = shot;
-            SetCollision();
-			LoopIndex = -1;
-        }
-
-        /// <summary>
-		/// 敵ショットの画面への描画方法を記述してください
-        /// </summary>
-		public abstract void Draw(ShapeRenderer sr);
-
-        public void CallbackDraw(ref EnemyShot shot, Shape shape)
-        {
-            // Drawing works on a copy and never writes back into shot.
-            _enemyShot = shot;
-            Draw(shape.Renderer);
-        }
-
-		public bool InScreen(float xmargin, float ymargin)
-		{
-			const float LeftPos = 0.0f;
-			float RightPos = GameHelper.ScreenSize.X;
-			float TopPos = 0.0f;
-			float BottomPos = 0.0f;
-
-            // Horizontal bounds are 0 to ScreenSize.X, widened by xmargin on each side.
-            return Util.IsInRange(LeftPos - xmargin, X, RightPos + xmargin) && Util.IsInRange(TopPos - ymargin, Y, BottomPos + ymargin);
-		}
-	}
 }

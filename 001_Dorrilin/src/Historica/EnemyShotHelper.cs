@@ -9,7 +9,7 @@ namespace Dorrilin.Historica
 	/// Shared enemy-shot logic. The shot type and unique id come from the stage header table,
 	/// indexed by the shot's UniqueID.
 	/// </summary>
-	public abstract class EnemyShotHelper : HelperBase
+	public abstract partial class EnemyShotHelper : HelperBase
 	{
 		public EnemyShot _enemyShot;
 		#region 敵ショットクラス情報の初期化
@@ -76,7 +76,7 @@ namespace Dorrilin.Historica
 		public void CallbackDestruct(ref EnemyShot shot, CommitResult result)
 		{
 			this._enemyShot = shot;
-			Destruct();
+			Destruct(result);
 			shot = this._enemyShot;
 		}
 
@@ -188,7 +188,7 @@ namespace Dorrilin.Historica
 					break;
 				case CommitResult.DropByCrash:
 					AddParticle();
-					Destruct();
+					Destruct(CommitResult.DropByCrash);
 					break;
 				case CommitResult.DropByEscape:
 					Destruct();

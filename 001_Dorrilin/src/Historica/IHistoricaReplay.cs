@@ -1,4 +1,3 @@
-using Dorrilin.orzEngine.Util;
 using System.IO;
 
 namespace Dorrilin.Historica

@@ -1,14 +1,8 @@
 using System;
 using System.Windows.Forms;
-using Dorrilin.orzEngine.Sound;
-using Dorrilin.data;
 using Dorrilin.orzEngine;
-using Dorrilin.orzEngine.Util;
-using Dorrilin.orzEngine.Graphical;
-using Dorrilin.orzEngine.Collision;
 using Dorrilin.Historica;
 using Microsoft.DirectX;
-using G = Dorrilin.orzEngine.GlobalVariables;
 
 namespace Dorrilin.Historica
 {

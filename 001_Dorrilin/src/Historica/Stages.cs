@@ -81,6 +81,11 @@ namespace Dorrilin.Historica
 		}
 
 		/// <summary>
+		/// レベル（LevelCursorの値）
+		/// </summary>
+		public enum Level { basic, senior, advanced }
+
+		/// <summary>
 		/// レベルのインデックス  0 -> 初級,  1 -> 中級, 2 -> 上級
 		/// </summary>
 		private int _levelCursor = 1;

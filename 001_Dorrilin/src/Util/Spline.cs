@@ -157,7 +157,7 @@ namespace Dorrilin.Util
         /// Edge keys mark segment boundaries with fixed derivatives; path keys between two edges
         /// are extra points whose slopes are solved for.
         /// </summary>
-        public Spline(Dictionary<float, EdgeInfo<T>> edges, Dictionary<float, T> pathes)
+        public Spline(Dictionary<float, EdgeInfo<T>> edges, Dictionary<float, T> pathes = null)
         {
             if (pathes == null) pathes = new Dictionary<float, T>();
             this.segments = new Dictionary<float, Segment<T>>();

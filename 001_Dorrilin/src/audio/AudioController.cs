@@ -152,7 +152,7 @@ namespace Dorrilin.audio {
 			if (!Settings.Instance.UseAudio) return true;
 			return _LoadBGM(bgmName, bgmFile, loopStart, loopEnd);
 		}
-		public static bool PlayBGM(string bgmName, float volume) {
+		public static bool PlayBGM(string bgmName, float volume = 100) {
 			if (!Settings.Instance.UseAudio) return true;
 			return _PlayBGM(bgmName, volume);
 		}
@@ -200,7 +200,7 @@ namespace Dorrilin.audio {
 			if (!Settings.Instance.UseAudio) return true;
 			return _LoadSE(seFile, seRootDir);
 		}
-		public static int PlaySE(string SeName, float fVolume) {
+		public static int PlaySE(string SeName, float fVolume = 100) {
 			// With audio disabled, this returns -1 as the id. Passing it on to StopSE, PauseSE,
 			// ResumeSE, SetSEvolume or FadeSE then returns true without a native call, because the
 			// same UseAudio check comes first there.

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.DirectX;
-using orzEngine;
-using Special;
+using Microsoft.DirectX.Direct3D;
+using Dorrilin.orzEngine;
 using System.Collections.Generic;
 namespace Dorrilin.Historica.BackGrounds
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing.Imaging;
 
-using Dorrilin.Darwin2D;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 

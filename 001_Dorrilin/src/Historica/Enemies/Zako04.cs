@@ -1,6 +1,4 @@
 using Microsoft.DirectX;
-using orzMath;
-using Special;
 using System;
 using Dorrilin.audio;
 using Point = System.Drawing.Point;

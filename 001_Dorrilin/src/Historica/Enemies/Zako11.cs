@@ -1,4 +1,3 @@
-using Dorrilin.Darwin2D;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 

@@ -1,4 +1,3 @@
-using Special;
 using Microsoft.DirectX;
 namespace Dorrilin.Historica.EnemyShots
 {

@@ -1,8 +1,5 @@
 using Dorrilin.orzEngine;
-using Dorrilin.orzEngine.Graphical;
-using Dorrilin.orzEngine.Collision;
 using Microsoft.DirectX;
-using G = Dorrilin.orzEngine.GlobalVariables;
 
 namespace Dorrilin.Historica.EnemyShots
 {

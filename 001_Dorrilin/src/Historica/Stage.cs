@@ -1,0 +1,622 @@
+//----------------------------------------------------------------------
+// ステージ[Stage.cs]
+//----------------------------------------------------------------------
+using System;
+using System.Collections.Generic;
+
+using Dorrilin.orzEngine;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+using Dorrilin.audio;
+
+namespace Dorrilin.Historica
+{
+    /// <summary>
+    /// ゲームシーン：ステージ。
+    /// オブジェクトは種類ごとに今のフレームと次のフレームのレコードを持ち、次のフレームは
+    /// 一つの真フレームとして履歴に記録される。
+    /// </summary>
+    public sealed class Stage : Scene
+    {
+        /// <summary>
+        /// ショットとエフェクトのヘッダ。UniqueIDで引くので、0番は使われない。
+        /// </summary>
+        public static List<PlayerShotHeader> _PlayerShotHeaders = new List<PlayerShotHeader>();
+        public static List<EnemyShotHeader> _EnemyShotHeaders = new List<EnemyShotHeader>();
+        public static List<EffectHeader> _EffectHeaders = new List<EffectHeader>();
+
+        /// <summary>
+        /// ある種類のオブジェクトの、今と次のフレームのレコードと履歴。
+        /// </summary>
+        private sealed class Records<T> where T : struct, IBlittable
+        {
+            public ArrayBuffer<T> Current = new ArrayBuffer<T>(256);
+            public ArrayBuffer<T> Next = new ArrayBuffer<T>(256);
+            public readonly HistoryStore<T> History = new HistoryStore<T>();
+            public int LastID = 0;
+
+            public void Record()
+            {
+                History.AddRange(Next);
+                History.EndFrame();
+            }
+
+            public void Flip()
+            {
+                ArrayBuffer<T> t = Current;
+                Current = Next;
+                Next = t;
+                Next.Clear();
+            }
+        }
+
+        private readonly Records<Player> _players = new Records<Player>();
+        private readonly Records<PlayerShot> _playerShots = new Records<PlayerShot>();
+        private readonly Records<Enemy> _enemies = new Records<Enemy>();
+        private readonly Records<EnemyShot> _enemyShots = new Records<EnemyShot>();
+        private readonly Records<Effect> _effects = new Records<Effect>();
+        private readonly Records<BackGround> _backGrounds = new Records<BackGround>();
+
+        /// <summary>
+        /// ショットが初めて記録された真フレーム。UniqueIDで引く。
+        /// </summary>
+        private readonly List<int> _playerShotBorn = new List<int>();
+        private readonly List<int> _enemyShotBorn = new List<int>();
+
+        /// <summary>
+        /// 今の時間軸のステージフレームから真フレームへの対応と、真フレームの次の真フレーム。
+        /// </summary>
+        private readonly List<int> _stageToTrueFrame = new List<int>();
+        private readonly List<int> _trueFrameLink = new List<int>();
+
+        private readonly List<CollisionInfo>[] _collisions = new List<CollisionInfo>[6];
+
+        private readonly int _stageIndex;
+        private readonly int _level;
+        private int _score = 0;
+        private int _livePlayerID;
+        private bool _playerHit = false;
+        private bool _invinciblePending = false;
+
+        /// <summary>ステージ定義</summary>
+        public readonly StageDef Data;
+        /// <summary>ステージ開始からのフレーム数</summary>
+        public int StageFrameCount = 0;
+        /// <summary>自機が被弾した敵ショットのUniqueID</summary>
+        public int DamagedEnemyShot = 0;
+        /// <summary>一番新しい自機ゴーストのUniqueID（いなければ0）</summary>
+        public int LastPlayerID = 0;
+
+        public int LoopCount { get { return StageFrameCount / Data.Step.interval; } }
+        public double ContinuousLoopCount { get { return StageFrameCount / (double)Data.Step.interval; } }
+        public double Phase { get { return ContinuousLoopCount - LoopCount; } }
+        public float DisplayOffset { get { return LoopCount * TextParam.Get<float>("自機.周回ごとのY移動距離"); } }
+
+        /// <summary>
+        /// ステージを構築
+        /// </summary>
+        public Stage(Engine engine)
+            : base(engine)
+        {
+            _stageIndex = Stages.Instance.StageCursor;
+            _level = Stages.Instance.LevelCursor;
+            Data = StageDef.Create(Stages.Instance.Current.dir, _level);
+
+            _PlayerShotHeaders = new List<PlayerShotHeader> { new PlayerShotHeader() };
+            _EnemyShotHeaders = new List<EnemyShotHeader> { new EnemyShotHeader() };
+            _EffectHeaders = new List<EffectHeader> { new EffectHeader() };
+            _playerShotBorn.Add(-1);
+            _enemyShotBorn.Add(-1);
+            for (int i = 0; i < _collisions.Length; i++)
+                _collisions[i] = new List<CollisionInfo>();
+
+            GameHelper.SetStage(this);
+            PlayerShotDispatcher.SetStage(this);
+            EnemyShotDispatcher.SetStage(this);
+            EffectDispatcher.SetStage(this);
+            PlayerDispatcher.RegisterShapes(engine);
+            PlayerShotDispatcher.RegisterShapes(engine);
+            EnemyDispatcher.RegisterShapes(engine);
+            EnemyShotDispatcher.RegisterShapes(engine);
+            EffectDispatcher.RegisterShapes(engine);
+            BackGroundDispatcher._layer = new DrawLayer(engine);
+
+            // 開始時のオブジェクト：背景、自機、敵
+            BackGround bg = new BackGround();
+            bg.Type = BackGroundType.Default;
+            bg.UniqueID = ++_backGrounds.LastID;
+            BackGroundDispatcher.CallbackConstruct(bg);
+            _backGrounds.Next.Add(bg);
+
+            Player player = new Player();
+            player.Type = PlayerType.Normal;
+            player.UniqueID = _livePlayerID = ++_players.LastID;
+            PlayerDispatcher.CallbackConstruct(ref player);
+            _players.Next.Add(player);
+
+            foreach (StageDef.ConstructedPattern cp in Data.Constructed)
+            {
+                Enemy enemy = new Enemy();
+                enemy.Type = cp.type;
+                enemy.Position = cp.appear;
+                enemy.Direction = cp.direction;
+                AddNextNewEnemy(ref enemy);
+            }
+            RecordNextFrame();
+        }
+
+        /// <summary>
+        /// 描画ループ
+        /// </summary>
+        public override IEnumerable<Scene> MainLoop()
+        {
+            double elapsedTime = 0;
+            GameOverReason? reason = null;
+
+            AudioController.PlayBGM(Data.name);
+
+            while (reason == null && this.Engine.DoEvents())
+            {
+                if (!TryWaitForNextTimming(elapsedTime, out elapsedTime) || !Engine.CanRender)
+                    continue;
+                // ウィンドウがアクティブでなかったら実行しない
+                if (Engine.Form.Focused == false)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    continue;
+                }
+
+                this.Engine.UpdateDeviceState();
+                if (GetKeyHitState(GameActions.Escape))
+                {
+                    reason = GameOverReason.Escape;
+                    break;
+                }
+
+                UpdateFrame();
+                reason = CheckEnd();
+                if (reason != null)
+                    break;
+
+                DrawFrame();
+                yield return this;
+            }
+
+            GameHelper.SetStage(null);
+            AudioController.StopBGM();
+            if (reason == null)
+                yield break;
+            ClearState state = reason == GameOverReason.Clear ?
+                (_playerHit ? ClearState.Cleared : ClearState.NoMissCleared) : ClearState.Failed;
+            HighScore.Instance.Update(Stages.Instance.Index[_stageIndex].name, _level, _score, Data.MaxScore, state);
+            yield return new GameOver(Engine, reason.Value);
+        }
+
+        /// <summary>
+        /// 1フレーム分の更新、当り判定、確定、記録を行う。
+        /// </summary>
+        private void UpdateFrame()
+        {
+            _players.Current.ForEach(PlayerDispatcher.CallbackUpdate);
+            _playerShots.Current.ForEach(PlayerShotDispatcher.CallbackUpdate);
+            _enemies.Current.ForEach(EnemyDispatcher.CallbackUpdate);
+            _enemyShots.Current.ForEach(EnemyShotDispatcher.CallbackUpdate);
+            _effects.Current.ForEach(EffectDispatcher.CallbackUpdate);
+            for (int i = 0; i < _backGrounds.Current.Length; i++)
+                BackGroundDispatcher.CallbackUpdate(ref _backGrounds.Current._buffer[i]);
+
+            foreach (List<CollisionInfo> list in _collisions)
+                list.Clear();
+            _players.Current.ForEach(PlayerDispatcher.CallbackSetCollision);
+            _playerShots.Current.ForEach(PlayerShotDispatcher.CallbackSetCollision);
+            _enemies.Current.ForEach(EnemyDispatcher.CallbackSetCollision);
+            _enemyShots.Current.ForEach(EnemyShotDispatcher.CallbackSetCollision);
+            Collide();
+
+            foreach (Player p in _players.Current)
+            {
+                _invinciblePending = false;
+                PlayerDispatcher.CallbackCommit(p);
+            }
+            foreach (PlayerShot s in _playerShots.Current)
+                PlayerShotDispatcher.CallbackCommit(s);
+            foreach (Enemy e in _enemies.Current)
+                EnemyDispatcher.CallbackCommit(e);
+            foreach (EnemyShot s in _enemyShots.Current)
+                EnemyShotDispatcher.CallbackCommit(s);
+            foreach (Effect e in _effects.Current)
+                EffectDispatcher.CallbackCommit(e);
+            foreach (BackGround b in _backGrounds.Current)
+                BackGroundDispatcher.CallbackCommit(b);
+
+            RecordNextFrame();
+        }
+
+        /// <summary>
+        /// 次のフレームを真フレームとして記録し、今のフレームにする。
+        /// </summary>
+        private void RecordNextFrame()
+        {
+            int trueFrame = _players.History.CurrentTrueFrame;
+            foreach (PlayerShot s in _playerShots.Next)
+                if (_playerShotBorn[s.UniqueID] < 0) _playerShotBorn[s.UniqueID] = trueFrame;
+            foreach (EnemyShot s in _enemyShots.Next)
+                if (_enemyShotBorn[s.UniqueID] < 0) _enemyShotBorn[s.UniqueID] = trueFrame;
+
+            _players.Record();
+            _playerShots.Record();
+            _enemies.Record();
+            _enemyShots.Record();
+            _effects.Record();
+            _backGrounds.Record();
+            _players.Flip();
+            _playerShots.Flip();
+            _enemies.Flip();
+            _enemyShots.Flip();
+            _effects.Flip();
+            _backGrounds.Flip();
+
+            if (_stageToTrueFrame.Count > 0)
+                _trueFrameLink[_stageToTrueFrame[_stageToTrueFrame.Count - 1]] = trueFrame;
+            _trueFrameLink.Add(-1);
+            StageFrameCount = _stageToTrueFrame.Count;
+            _stageToTrueFrame.Add(trueFrame);
+        }
+
+        private GameOverReason? CheckEnd()
+        {
+            if (LoopCount >= Data.Step.total)
+                return GameOverReason.Clear;
+            if (GetPlayer(-1).Life <= 0)
+                return GameOverReason.Failed;
+            if (_players.History.CurrentTrueFrame >= Data.Limit)
+                return GameOverReason.MemoryLimit;
+            return null;
+        }
+
+        private void DrawFrame()
+        {
+            Engine.Clear(new ColorValue(0.0f, 0.0f, 0.0f, 1.0f));
+            Engine.BeginScene();
+
+            foreach (BackGround b in _backGrounds.Current)
+                BackGroundDispatcher.CallbackDraw(b);
+            BackGroundDispatcher._layer.Draw();
+            BackGroundDispatcher._layer.Clear();
+
+            foreach (Enemy e in _enemies.Current)
+            {
+                EnemyDispatcher.CallbackDraw(e);
+                EnemyDispatcher.CallbackDrawInfo(e);
+            }
+            EnemyDispatcher.Draw();
+            foreach (PlayerShot s in _playerShots.Current)
+                PlayerShotDispatcher.CallbackDraw(s);
+            PlayerShotDispatcher.Draw();
+            foreach (Player p in _players.Current)
+                PlayerDispatcher.CallbackDraw(p);
+            PlayerDispatcher.Draw();
+            foreach (EnemyShot s in _enemyShots.Current)
+                EnemyShotDispatcher.CallbackDraw(s);
+            EnemyShotDispatcher.Draw();
+            foreach (Effect e in _effects.Current)
+                EffectDispatcher.CallbackDraw(e);
+            EffectDispatcher.Draw();
+
+            Engine.DrawScreenBlank(new ColorValue(0.0f, 0.0f, 0.0f, 1.0f));
+            Engine.EndScene();
+            AudioController.MainLoop();
+            Engine.Present();
+        }
+
+        #region 当り判定
+
+        public void AddCollisionInfo(ObjectType type, ref CollisionInfo info)
+        {
+            _collisions[(int)type].Add(info);
+        }
+
+        /// <summary>
+        /// 集めた当り判定の組を調べ、一組につき1フレーム1回だけ当てる。結果は今のレコードに書く。
+        /// </summary>
+        private void Collide()
+        {
+            HashSet<long> hit = new HashSet<long>();
+            int damageTime = TextParam.Get<int>("敵.体力ゲージ表示減衰時間");
+
+            foreach (CollisionInfo s in _collisions[(int)ObjectType.PlayerShot])
+                foreach (CollisionInfo e in _collisions[(int)ObjectType.Enemy])
+                {
+                    PlayerShot[] shots = _playerShots.Current._buffer;
+                    Enemy[] enemies = _enemies.Current._buffer;
+                    if (shots[s.ObjectIndex].Attack == 0 || enemies[e.ObjectIndex].Life <= 0
+                        || !Hit(hit, 0, s, e))
+                        continue;
+                    enemies[e.ObjectIndex].Damage += shots[s.ObjectIndex].Attack;
+                    enemies[e.ObjectIndex].DamageTime = damageTime;
+                    if (_PlayerShotHeaders[shots[s.ObjectIndex].UniqueID].Type == PlayerShotType.NormalShot)
+                        shots[s.ObjectIndex].Attack = 0;
+                }
+
+            foreach (CollisionInfo s in _collisions[(int)ObjectType.PlayerShot])
+                foreach (CollisionInfo e in _collisions[(int)ObjectType.EnemyShot])
+                {
+                    PlayerShot[] shots = _playerShots.Current._buffer;
+                    EnemyShot[] enemyShots = _enemyShots.Current._buffer;
+                    if (_PlayerShotHeaders[shots[s.ObjectIndex].UniqueID].Type == PlayerShotType.NormalShot
+                        || shots[s.ObjectIndex].Attack == 0 || enemyShots[e.ObjectIndex].Attack == 0
+                        || !Hit(hit, 1, s, e))
+                        continue;
+                    shots[s.ObjectIndex].Attack = (ushort)Math.Max(0, shots[s.ObjectIndex].Attack - enemyShots[e.ObjectIndex].Attack);
+                    enemyShots[e.ObjectIndex].Attack = 0;
+                }
+
+            foreach (CollisionInfo e in _collisions[(int)ObjectType.EnemyShot])
+                foreach (CollisionInfo p in _collisions[(int)ObjectType.Player])
+                {
+                    EnemyShot[] enemyShots = _enemyShots.Current._buffer;
+                    Player[] players = _players.Current._buffer;
+                    if (enemyShots[e.ObjectIndex].Attack == 0
+                        || (players[p.ObjectIndex].IsGhost && !players[p.ObjectIndex].GhostOffsetAbsolute)
+                        || !Hit(hit, 2, e, p))
+                        continue;
+                    players[p.ObjectIndex].Damage += enemyShots[e.ObjectIndex].Attack / 100f;
+                    DamagedEnemyShot = enemyShots[e.ObjectIndex].UniqueID;
+                    enemyShots[e.ObjectIndex].Attack = 0;
+                }
+        }
+
+        /// <summary>
+        /// 組(kind, a, b)がこのフレームでまだ当たっておらず、形が重なっていればtrue。
+        /// </summary>
+        private static bool Hit(HashSet<long> hit, int kind, CollisionInfo a, CollisionInfo b)
+        {
+            long key = ((long)kind << 48) | ((long)a.ObjectIndex << 24) | (long)b.ObjectIndex;
+            if (hit.Contains(key) || !a.Intersects(ref b))
+                return false;
+            hit.Add(key);
+            return true;
+        }
+
+        #endregion
+
+        #region 得点・自機
+
+        public bool AddScore(int score, float ratio)
+        {
+            _score += (int)(score * ratio);
+            return true;
+        }
+
+        public int GetMaxScore()
+        {
+            return Data.MaxScore;
+        }
+
+        public bool PlayerDamage()
+        {
+            _playerHit = true;
+            _invinciblePending = true;
+            return true;
+        }
+
+        /// <summary>
+        /// -1なら生きている自機、それ以外はそのUniqueIDの自機の今のレコード（いなければ既定値）。
+        /// </summary>
+        public Player GetPlayer(int playerID)
+        {
+            int id = playerID == -1 ? _livePlayerID : playerID;
+            foreach (Player p in _players.Current)
+                if (p.UniqueID == id)
+                    return p;
+            return new Player();
+        }
+
+        #endregion
+
+        #region 次のフレームへ
+
+        public void AddNextPlayer(ref Player o)
+        {
+            if (_invinciblePending)
+            {
+                o.Invincible = TextParam.Get<int>("自機.無敵時間");
+                _invinciblePending = false;
+            }
+            _players.Next.Add(o);
+        }
+
+        public void AddNextGhostPlayer(ref Player o)
+        {
+            AddNextPlayer(ref o);
+        }
+
+        public void AddNextPlayerShot(ref PlayerShot o) { _playerShots.Next.Add(o); }
+        public void AddNextGhostPlayerShot(ref PlayerShot o) { _playerShots.Next.Add(o); }
+        public void AddNextEnemy(ref Enemy o) { _enemies.Next.Add(o); }
+        public void AddNextGhostEnemy(ref Enemy o) { _enemies.Next.Add(o); }
+        public void AddNextEnemyShot(ref EnemyShot o) { _enemyShots.Next.Add(o); }
+        public void AddNextGhostEnemyShot(ref EnemyShot o) { _enemyShots.Next.Add(o); }
+        public void AddNextEffect(ref Effect o) { _effects.Next.Add(o); }
+        public void AddNextGhostEffect(ref Effect o) { _effects.Next.Add(o); }
+        public void AddNextBackGround(ref BackGround o) { _backGrounds.Next.Add(o); }
+
+        public void AddNextNewEnemy(ref Enemy o)
+        {
+            o.UniqueID = ++_enemies.LastID;
+            EnemyDispatcher.CallbackConstruct(ref o);
+            _enemies.Next.Add(o);
+        }
+
+        public void AddNextNewGhostEnemy(ref Enemy o)
+        {
+            o.UniqueID = ++_enemies.LastID;
+            _enemies.Next.Add(o);
+        }
+
+        public void AddNextNewGhostPlayer(ref Player o)
+        {
+            o.UniqueID = LastPlayerID = ++_players.LastID;
+            _players.Next.Add(o);
+        }
+
+        public void AddNextNewPlayerShot(PlayerShotType type, Vector2 position, Vector2 velocity, ushort attack, int playerID)
+        {
+            PlayerShot s = new PlayerShot();
+            s.UniqueID = NewPlayerShotID(type, playerID);
+            s.Position = position;
+            s.Velocity = velocity;
+            s.Attack = attack;
+            PlayerShotDispatcher.CallbackConstruct(ref s);
+            _playerShots.Next.Add(s);
+        }
+
+        public void AddNextNewEnemyShot(EnemyShotType type, Vector2 position, float direction, float speed, ushort attack, int parentID)
+        {
+            EnemyShot s = new EnemyShot();
+            s.UniqueID = NewEnemyShotID(type, parentID);
+            s.Position = position;
+            s.Direction = direction;
+            s.Speed = speed;
+            s.Attack = attack;
+            EnemyShotDispatcher.CallbackConstruct(ref s);
+            _enemyShots.Next.Add(s);
+        }
+
+        public void AddNextNewEffect(EffectType type, ref Effect o)
+        {
+            EffectHeader header = new EffectHeader();
+            o.UniqueID = header.UniqueID = _EffectHeaders.Count;
+            header.Type = type;
+            _EffectHeaders.Add(header);
+            EffectDispatcher.CallbackConstruct(ref o);
+            _effects.Next.Add(o);
+        }
+
+        private int NewPlayerShotID(PlayerShotType type, int parentID)
+        {
+            PlayerShotHeader header = new PlayerShotHeader();
+            header.UniqueID = _PlayerShotHeaders.Count;
+            header.ParentID = parentID;
+            header.Type = type;
+            _PlayerShotHeaders.Add(header);
+            _playerShotBorn.Add(-1);
+            return header.UniqueID;
+        }
+
+        private int NewEnemyShotID(EnemyShotType type, int parentID)
+        {
+            EnemyShotHeader header = new EnemyShotHeader();
+            header.UniqueID = _EnemyShotHeaders.Count;
+            header.ParentID = parentID;
+            header.Type = type;
+            _EnemyShotHeaders.Add(header);
+            _enemyShotBorn.Add(-1);
+            return header.UniqueID;
+        }
+
+        #endregion
+
+        #region 履歴とゴースト
+
+        private HistoryStore<T> GetHistory<T>() where T : struct, IBlittable
+        {
+            object[] stores = { _players.History, _playerShots.History, _enemies.History,
+                _enemyShots.History, _effects.History, _backGrounds.History };
+            foreach (object store in stores)
+                if (store is HistoryStore<T>)
+                    return (HistoryStore<T>)store;
+            throw new ArgumentException(typeof(T).Name);
+        }
+
+        /// <summary>
+        /// 今の時間軸のステージフレームの真フレーム。記録の範囲外なら-1。
+        /// </summary>
+        private int StageToTrueFrame(int stageFrame)
+        {
+            if (stageFrame < 0 || stageFrame >= _stageToTrueFrame.Count)
+                return -1;
+            return _stageToTrueFrame[stageFrame];
+        }
+
+        public bool QueryObjectInfoInStageFrame<T>(out T info, int id, int stageFrame) where T : struct, IBlittable
+        {
+            return QueryObjectInfoInTrueFrame(out info, id, StageToTrueFrame(stageFrame));
+        }
+
+        public bool QueryObjectInfoInTrueFrame<T>(out T info, int id, int trueFrame) where T : struct, IBlittable
+        {
+            return GetHistory<T>().TryGetObject(out info, trueFrame, id);
+        }
+
+        /// <summary>
+        /// その真フレームの時間軸で次に来る真フレーム。時間軸の終わりではfalse。
+        /// </summary>
+        public bool QueryTrueFrameLink(int trueFrame, out int next)
+        {
+            next = trueFrame >= 0 && trueFrame < _trueFrameLink.Count ? _trueFrameLink[trueFrame] : -1;
+            return next >= 0;
+        }
+
+        public void AddNewGhostEnemyIfExist(int frameOffset)
+        {
+            int trueFrame = StageToTrueFrame(StageFrameCount - frameOffset);
+            foreach (Enemy e in _enemies.History.GetObjectsArray(trueFrame))
+            {
+                Enemy ghost = e;
+                ghost.GhostTargetID = e.UniqueID;
+                ghost.GhostOffset = frameOffset;
+                ghost.GhostOffsetAbsolute = false;
+                AddNextNewGhostEnemy(ref ghost);
+            }
+        }
+
+        public void AddNewGhostPlayerShotIfExist(int targetPlayerID, bool frameAbsolute, int frameOffset, int newParentID)
+        {
+            int trueFrame = frameAbsolute ? frameOffset : StageToTrueFrame(StageFrameCount - frameOffset);
+            foreach (PlayerShot s in _playerShots.History.GetObjectsArray(trueFrame))
+            {
+                if (_playerShotBorn[s.UniqueID] != trueFrame || _PlayerShotHeaders[s.UniqueID].ParentID != targetPlayerID)
+                    continue;
+                PlayerShot ghost = s;
+                ghost.UniqueID = NewPlayerShotID(_PlayerShotHeaders[s.UniqueID].Type, newParentID);
+                ghost.GhostTargetID = s.UniqueID;
+                ghost.GhostOffset = frameOffset;
+                ghost.GhostOffsetAbsolute = frameAbsolute;
+                ghost.IsFromGhost = true;
+                _playerShots.Next.Add(ghost);
+            }
+        }
+
+        public void AddNewGhostEnemyShotIfExist(int targetEnemyID, int frameOffset, int newParentID)
+        {
+            foreach (EnemyShot s in FiredEnemyShots(targetEnemyID, false, frameOffset))
+            {
+                EnemyShot ghost = s;
+                ghost.UniqueID = NewEnemyShotID(_EnemyShotHeaders[s.UniqueID].Type, newParentID);
+                ghost.GhostTargetID = s.UniqueID;
+                ghost.GhostOffset = frameOffset;
+                ghost.GhostOffsetAbsolute = false;
+                _enemyShots.Next.Add(ghost);
+            }
+        }
+
+        public void AddNextNewEnemyShotIfExist(int targetEnemyID, bool frameAbsolute, int frameOffset, int newParentID)
+        {
+            foreach (EnemyShot s in FiredEnemyShots(targetEnemyID, frameAbsolute, frameOffset))
+                AddNextNewEnemyShot(_EnemyShotHeaders[s.UniqueID].Type, s.Position, s.Direction, s.Speed, s.Attack, newParentID);
+        }
+
+        /// <summary>
+        /// 敵がそのフレームに撃った（そのフレームで初めて記録された）敵ショット。
+        /// </summary>
+        private List<EnemyShot> FiredEnemyShots(int targetEnemyID, bool frameAbsolute, int frameOffset)
+        {
+            int trueFrame = frameAbsolute ? frameOffset : StageToTrueFrame(StageFrameCount - frameOffset);
+            return _enemyShots.History.GetObjectsArray(trueFrame).FindAll(s =>
+                _enemyShotBorn[s.UniqueID] == trueFrame && _EnemyShotHeaders[s.UniqueID].ParentID == targetEnemyID);
+        }
+
+        #endregion
+    }
+}

@@ -45,10 +45,10 @@ namespace Dorrilin.Tests
         }
 
         /// <summary>Selects the test stage (tests/Dorrilin.Tests/testdata) under a fresh name at the given level.</summary>
-        public static string SelectTestStage(int level)
+        public static string SelectTestStage(int level, string dir = "testdata")
         {
             string name = "TEST" + Guid.NewGuid().ToString("N");
-            Stages.Instance.Index.Add(new Stages.Stage { name = name, dir = "testdata", basic = true, senior = true });
+            Stages.Instance.Index.Add(new Stages.Stage { name = name, dir = dir, basic = true, senior = true, advanced = true });
             Stages.Instance.StageCursor = Stages.Instance.Index.Count - 1;
             Stages.Instance.LevelCursor = level;
             return name;

@@ -77,6 +77,10 @@ namespace Dorrilin.Historica
         private int _livePlayerID;
         private bool _playerHit = false;
         private bool _invinciblePending = false;
+        /// <summary>時間を逆に進めているか</summary>
+        private bool _reversing = false;
+        /// <summary>次に記録する真フレームを、今のステージフレームの真フレームからつながない</summary>
+        private bool _newTimeline = false;
 
         /// <summary>ステージ定義</summary>
         public readonly StageDef Data;
@@ -91,6 +95,14 @@ namespace Dorrilin.Historica
         public double ContinuousLoopCount { get { return StageFrameCount / (double)Data.Step.interval; } }
         public double Phase { get { return ContinuousLoopCount - LoopCount; } }
         public float DisplayOffset { get { return LoopCount * TextParam.Get<float>("自機.周回ごとのY移動距離"); } }
+
+        /// <summary>
+        /// 時間の向きを変えられるフレームの間隔。BGMの反転受付間隔（サンプル数）をフレームにしたもの。
+        /// </summary>
+        public int ReverseInterval
+        {
+            get { return Math.Max(1, (int)((long)Data.BGM.Sample.interval * Data.TotalFrame / Data.BGM.Sample.total)); }
+        }
 
         /// <summary>
         /// ステージを構築
@@ -153,7 +165,7 @@ namespace Dorrilin.Historica
             double elapsedTime = 0;
             GameOverReason? reason = null;
 
-            AudioController.PlayBGM(Data.name);
+            PlayBGM();
 
             while (reason == null && this.Engine.DoEvents())
             {
@@ -173,7 +185,17 @@ namespace Dorrilin.Historica
                     break;
                 }
 
-                UpdateFrame();
+                if (StageFrameCount % ReverseInterval == 0 && GetKeyState(GameActions.Down) != _reversing)
+                {
+                    _reversing = !_reversing;
+                    if (!_reversing)
+                        ResumeForward();
+                    PlayBGM();
+                }
+                if (_reversing)
+                    ReverseFrame();
+                else
+                    UpdateFrame();
                 reason = CheckEnd();
                 if (reason != null)
                     break;
@@ -197,6 +219,10 @@ namespace Dorrilin.Historica
         /// </summary>
         private void UpdateFrame()
         {
+            // 周回の始めに、それまでの周回を再生するゴーストを出す
+            if (StageFrameCount > 0 && StageFrameCount % Data.Step.interval == 0)
+                GameHelper.AddNewGhostPlayer(_livePlayerID, StageFrameCount);
+
             _players.Current.ForEach(PlayerDispatcher.CallbackUpdate);
             _playerShots.Current.ForEach(PlayerShotDispatcher.CallbackUpdate);
             _enemies.Current.ForEach(EnemyDispatcher.CallbackUpdate);
@@ -256,11 +282,95 @@ namespace Dorrilin.Historica
             _effects.Flip();
             _backGrounds.Flip();
 
-            if (_stageToTrueFrame.Count > 0)
+            if (_stageToTrueFrame.Count > 0 && !_newTimeline)
                 _trueFrameLink[_stageToTrueFrame[_stageToTrueFrame.Count - 1]] = trueFrame;
+            _newTimeline = false;
             _trueFrameLink.Add(-1);
             StageFrameCount = _stageToTrueFrame.Count;
             _stageToTrueFrame.Add(trueFrame);
+        }
+
+        /// <summary>
+        /// 時間を1フレーム戻す。生きている自機だけが自分で動き、ほかは記録どおりに戻る。
+        /// </summary>
+        private void ReverseFrame()
+        {
+            StageFrameCount = Math.Max(0, StageFrameCount - 1);
+            int trueFrame = _stageToTrueFrame[StageFrameCount];
+            Player live = GetPlayer(-1);
+            live.InReverse = true;
+            PlayerDispatcher.CallbackUpdate(ref live, 0);
+            Restore(_players, trueFrame);
+            for (int i = 0; i < _players.Current.Length; i++)
+                if (_players.Current[i].UniqueID == _livePlayerID)
+                    _players.Current[i] = live;
+            Restore(_playerShots, trueFrame);
+            Restore(_enemies, trueFrame);
+            Restore(_enemyShots, trueFrame);
+            Restore(_effects, trueFrame);
+            Restore(_backGrounds, trueFrame);
+        }
+
+        private static void Restore<T>(Records<T> records, int trueFrame) where T : struct, IBlittable
+        {
+            records.Current.Clear();
+            records.Current.AddRange(records.History.GetObjectsArray(trueFrame));
+        }
+
+        /// <summary>
+        /// 時間が再び進み出す。戻した先の真フレームTの世界が記録の続きを再生し、置いていかれた
+        /// 自機はその時間軸をたどるゴーストになる。新しい時間軸はこのステージフレームの後に記録される。
+        /// </summary>
+        private void ResumeForward()
+        {
+            int trueFrame = _stageToTrueFrame[StageFrameCount];
+            _stageToTrueFrame.RemoveRange(StageFrameCount + 1, _stageToTrueFrame.Count - StageFrameCount - 1);
+            _newTimeline = true;
+
+            for (int i = 0; i < _players.Current.Length; i++)
+                if (_players.Current[i].UniqueID == _livePlayerID)
+                    _players.Current._buffer[i].InReverse = false;
+            Player abandoned;
+            if (_players.History.TryGetObject(out abandoned, trueFrame, _livePlayerID))
+            {
+                abandoned.UniqueID = LastPlayerID = ++_players.LastID;
+                abandoned.GhostTargetID = _livePlayerID;
+                abandoned.GhostOffsetAbsolute = true;
+                abandoned.GhostOffset = trueFrame;
+                _players.Current.Add(abandoned);
+            }
+            for (int i = 0; i < _enemies.Current.Length; i++)
+                if (!_enemies.Current[i].IsGhost)
+                {
+                    _enemies.Current._buffer[i].GhostOffsetAbsolute = true;
+                    _enemies.Current._buffer[i].GhostOffset = trueFrame;
+                }
+            for (int i = 0; i < _enemyShots.Current.Length; i++)
+                if (!_enemyShots.Current[i].IsGhost)
+                {
+                    _enemyShots.Current._buffer[i].GhostOffsetAbsolute = true;
+                    _enemyShots.Current._buffer[i].GhostOffset = trueFrame;
+                }
+            for (int i = 0; i < _effects.Current.Length; i++)
+                if (!_effects.Current[i].IsGhost)
+                {
+                    _effects.Current._buffer[i].GhostOffsetAbsolute = true;
+                    _effects.Current._buffer[i].GhostOffset = trueFrame;
+                }
+        }
+
+        /// <summary>
+        /// 時間の向きに合ったBGMを、今のステージフレームに合った位置から鳴らす。
+        /// Sample.initialが0でなければ通常と反転の曲が入れ替わる。
+        /// </summary>
+        private void PlayBGM()
+        {
+            StageDef.BGMInfo._Sample sample = Data.BGM.Sample;
+            int position = (int)((long)StageFrameCount * sample.total / Data.TotalFrame);
+            bool reverse = _reversing != (sample.initial != 0);
+            string name = reverse ? Data.name + "_REV" : Data.name;
+            AudioController.SetBGMstartPosition(name, _reversing ? sample.total - position : position);
+            AudioController.PlayBGM(name);
         }
 
         private GameOverReason? CheckEnd()

@@ -244,6 +244,14 @@ namespace Dorrilin
                     {
                         r = ScreenRotateMode.Left;
                     }
+                    if (t == "/demo")
+                    {
+                        GameHelper.IsDemoMode = true;
+                    }
+                    if (t == "/debug")
+                    {
+                        Debugger.Instance.DebugEnabled = true;
+                    }
                 }
 
                 Dorrilin.orzEngine.Engine.Run(new EntryPoint(new Game().Play), w, r);

@@ -73,6 +73,13 @@ namespace Dorrilin.Historica
 
         private readonly int _stageIndex;
         private readonly int _level;
+        /// <summary>デモでは再生する、手で遊ぶときは記録するリプレイ</summary>
+        private readonly Replay _replay;
+        private readonly bool _demo;
+        /// <summary>このフレームと前のフレームの入力（GetKeyInputByteのビット）</summary>
+        private byte _input, _prevInput;
+        private static readonly GameActions[] InputBits = {
+            GameActions.Up, GameActions.Right, GameActions.Down, GameActions.Left, GameActions.Shot, GameActions.Barrier };
         private int _score = 0;
         private int _livePlayerID;
         private bool _playerHit = false;
@@ -110,9 +117,17 @@ namespace Dorrilin.Historica
         public Stage(Engine engine)
             : base(engine)
         {
-            _stageIndex = Stages.Instance.StageCursor;
-            _level = Stages.Instance.LevelCursor;
-            Data = StageDef.Create(Stages.Instance.Current.dir, _level);
+            _demo = GameHelper.IsDemoMode;
+            _replay = _demo ? Replay.Load(GameHelper.GetNextReplayFile()) : new Replay();
+            if (!_demo)
+            {
+                _replay.Stage = Stages.Instance.StageCursor;
+                _replay.Level = Stages.Instance.LevelCursor;
+            }
+            _stageIndex = _replay.Stage;
+            _level = _replay.Level;
+            GameHelper.InitRandomSeed(_replay.RandomSeed);
+            Data = StageDef.Create(Stages.Instance.Index[_stageIndex].dir, _level);
 
             _PlayerShotHeaders = new List<PlayerShotHeader> { new PlayerShotHeader() };
             _EnemyShotHeaders = new List<EnemyShotHeader> { new EnemyShotHeader() };
@@ -166,6 +181,7 @@ namespace Dorrilin.Historica
             GameOverReason? reason = null;
 
             PlayBGM();
+            Debugger.Instance.AddMessage(string.Format("Stage start: {0} level {1}", Data.name, _level));
 
             while (reason == null && this.Engine.DoEvents())
             {
@@ -179,28 +195,38 @@ namespace Dorrilin.Historica
                 }
 
                 this.Engine.UpdateDeviceState();
-                if (GetKeyHitState(GameActions.Escape))
+                if (GetKeyHitState(GameActions.Escape) || (_demo && GetKeyHitState(GameActions.Next)))
                 {
                     reason = GameOverReason.Escape;
                     break;
                 }
 
-                if (StageFrameCount % ReverseInterval == 0 && GetKeyState(GameActions.Down) != _reversing)
+                if (Debugger.Instance.StepFrame())
                 {
-                    _reversing = !_reversing;
-                    if (!_reversing)
-                        ResumeForward();
-                    PlayBGM();
+                    _prevInput = _input;
+                    _input = _demo ? _replay.ReadFrame() : GetKeyInputByte();
+                    if (!_demo)
+                        _replay.WriteFrame(_input);
+                    if (StageFrameCount % ReverseInterval == 0 && GetKeyState(GameActions.Down) != _reversing)
+                    {
+                        _reversing = !_reversing;
+                        if (!_reversing)
+                            ResumeForward();
+                        PlayBGM();
+                        Debugger.Instance.AddMessage(string.Format("Reverse {0} at {1}", _reversing ? "start" : "end", StageFrameCount));
+                    }
+                    if (_reversing)
+                        ReverseFrame();
+                    else
+                        UpdateFrame();
+                    reason = CheckEnd();
+                    if (reason != null)
+                        break;
+                    UpdateDebugValues();
                 }
-                if (_reversing)
-                    ReverseFrame();
-                else
-                    UpdateFrame();
-                reason = CheckEnd();
-                if (reason != null)
-                    break;
 
-                DrawFrame();
+                if (!Debugger.Instance.FrameSkip)
+                    DrawFrame();
                 yield return this;
             }
 
@@ -208,6 +234,13 @@ namespace Dorrilin.Historica
             AudioController.StopBGM();
             if (reason == null)
                 yield break;
+            Debugger.Instance.AddMessage(string.Format("Stage end: {0}", reason.Value));
+            if (_demo)
+            {
+                yield return new Title(Engine);
+                yield break;
+            }
+            _replay.Save(GameHelper.GetNextReplayFile());
             ClearState state = reason == GameOverReason.Clear ?
                 (_playerHit ? ClearState.Cleared : ClearState.NoMissCleared) : ClearState.Failed;
             HighScore.Instance.Update(Stages.Instance.Index[_stageIndex].name, _level, _score, Data.MaxScore, state);
@@ -413,11 +446,86 @@ namespace Dorrilin.Historica
                 EffectDispatcher.CallbackDraw(e);
             EffectDispatcher.Draw();
 
+            if (Debugger.Instance.ShowCollisions)
+                DrawCollisions();
+            Debugger.Instance.Draw();
             Engine.DrawScreenBlank(new ColorValue(0.0f, 0.0f, 0.0f, 1.0f));
             Engine.EndScene();
             AudioController.MainLoop();
             Engine.Present();
         }
+
+        #region 入力とデバッグ
+
+        /// <summary>
+        /// 移動・ショット・バリアはこのフレームの入力バイトから、NextとEscapeはエンジンから読む。
+        /// </summary>
+        public new bool GetKeyState(GameActions action)
+        {
+            int bit = Array.IndexOf(InputBits, action);
+            return bit < 0 ? base.GetKeyState(action) : (_input & (1 << bit)) != 0;
+        }
+
+        /// <summary>
+        /// 入力バイトでは、このフレームで立ち前のフレームで立っていないビットが押された瞬間。
+        /// </summary>
+        public new bool GetKeyHitState(GameActions action)
+        {
+            int bit = Array.IndexOf(InputBits, action);
+            return bit < 0 ? base.GetKeyHitState(action) : (_input & ~_prevInput & (1 << bit)) != 0;
+        }
+
+        private void UpdateDebugValues()
+        {
+            Debugger d = Debugger.Instance;
+            d.UpdateValue("StageFrame", StageFrameCount);
+            d.UpdateValue("Lap", LoopCount);
+            d.UpdateValue("Phase", (float)Phase);
+            d.UpdateValue("Score", _score);
+            d.UpdateValue("Players", _players.Current.Length);
+            d.UpdateValue("PlayerShots", _playerShots.Current.Length);
+            d.UpdateValue("Enemies", _enemies.Current.Length);
+            d.UpdateValue("EnemyShots", _enemyShots.Current.Length);
+            d.UpdateValue("Effects", _effects.Current.Length);
+            d.UpdateValue("BackGrounds", _backGrounds.Current.Length);
+        }
+
+        /// <summary>
+        /// このフレームの当り判定の形を、画面の位置にずらしてデバッガのレイヤーに描く。
+        /// </summary>
+        private void DrawCollisions()
+        {
+            DrawHelper dh = DrawHelper.Instance;
+            DrawLayer layer = Debugger.Instance.DrawLayer;
+            ColorValue color = new ColorValue(1.0f, 0.0f, 1.0f, 1.0f);
+            Vector2 offset = new Vector2(0, DisplayOffset);
+            foreach (List<CollisionInfo> list in _collisions)
+                foreach (CollisionInfo info in list)
+                    switch (info.Type)
+                    {
+                        case CollisionShapeType.Dot:
+                            dh.DrawRegularPolygon(new DrawRegularPolygonInfo(info.Dot.Center + offset, 2, 4, 0, color), layer);
+                            break;
+                        case CollisionShapeType.Circle:
+                            dh.DrawRegularPolygon(new DrawRegularPolygonInfo(info.Circle.Center + offset, info.Circle.Radius, 16, 0, color), layer);
+                            break;
+                        case CollisionShapeType.Rect:
+                            DrawRotatedRectangle(info.Rect, offset, color, layer);
+                            break;
+                    }
+        }
+
+        private static void DrawRotatedRectangle(RectInfo rect, Vector2 offset, ColorValue color, DrawLayer layer)
+        {
+            Matrix m = Matrix.Transformation2D(Vector2.Empty, 0, new Vector2(rect.Rectangle.Width * 0.5f, rect.Rectangle.Height * 0.5f),
+                Vector2.Empty, rect.Rotation, rect.Center + offset);
+            Vector2[] corners = { new Vector2(-1, -1), new Vector2(1, -1), new Vector2(1, 1), new Vector2(-1, 1) };
+            for (int i = 0; i < 4; i++)
+                DrawHelper.Instance.DrawLine(layer, Vector2.TransformCoordinate(corners[i], m),
+                    Vector2.TransformCoordinate(corners[(i + 1) % 4], m), color);
+        }
+
+        #endregion
 
         #region 当り判定
 

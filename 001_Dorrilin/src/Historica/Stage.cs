@@ -70,6 +70,7 @@ namespace Dorrilin.Historica
         private readonly List<int> _trueFrameLink = new List<int>();
 
         private readonly List<CollisionInfo>[] _collisions = new List<CollisionInfo>[6];
+        private readonly object[] _histories;
 
         private readonly int _stageIndex;
         private readonly int _level;
@@ -134,6 +135,8 @@ namespace Dorrilin.Historica
             _EffectHeaders = new List<EffectHeader> { new EffectHeader() };
             _playerShotBorn.Add(-1);
             _enemyShotBorn.Add(-1);
+            _histories = new object[] { _players.History, _playerShots.History, _enemies.History,
+                _enemyShots.History, _effects.History, _backGrounds.History };
             for (int i = 0; i < _collisions.Length; i++)
                 _collisions[i] = new List<CollisionInfo>();
 
@@ -739,9 +742,7 @@ namespace Dorrilin.Historica
 
         private HistoryStore<T> GetHistory<T>() where T : struct, IBlittable
         {
-            object[] stores = { _players.History, _playerShots.History, _enemies.History,
-                _enemyShots.History, _effects.History, _backGrounds.History };
-            foreach (object store in stores)
+            foreach (object store in _histories)
                 if (store is HistoryStore<T>)
                     return (HistoryStore<T>)store;
             throw new ArgumentException(typeof(T).Name);

@@ -19,9 +19,8 @@ namespace Dorrilin.Tests
                 var lap0 = new List<Vector2>();
                 while (stage.StageFrameCount < 60)
                 {
-                    // Two shots, the barrier raised over the enemy just above, then a move to the right.
+                    // Two shots at the enemy just above, then a move to the right.
                     EngineTests.Key(engine, Keys.X, stage.StageFrameCount < 5);
-                    EngineTests.Key(engine, Keys.Z, stage.StageFrameCount >= 5 && stage.StageFrameCount < 30);
                     EngineTests.Key(engine, Keys.Right, stage.StageFrameCount >= 35 && stage.StageFrameCount < 45);
                     lap0.Add(stage.GetPlayer(-1).Position);
                     GameData.Step(loop);
@@ -43,12 +42,12 @@ namespace Dorrilin.Tests
                     GameData.Step(loop);
                 }
                 // The live player, a lane higher, stayed and did nothing this lap; the ghost fired
-                // the lap's two shots and its barrier again, and the barrier hit the enemy of now.
+                // the lap's two shots again, and they hit the enemy of now where the first two hit.
                 Assert.Equal(lap0[59].X, stage.GetPlayer(-1).X);
                 Assert.Equal(lap0[0].Y - TextParam.Get<float>("自機.周回ごとのY移動距離"), stage.GetPlayer(-1).Y);
-                Assert.Equal(3, Stage._PlayerShotHeaders.FindAll(h => h.ParentID == ghostID).Count);
+                Assert.Equal(2, Stage._PlayerShotHeaders.FindAll(h => h.ParentID == ghostID).Count);
                 Assert.True(stage.QueryObjectInfoInStageFrame(out enemy, 1, 110));
-                Assert.True(enemy.Life < lifeAfterLap0);
+                Assert.Equal(lifeAfterLap0 - (10000000 - lifeAfterLap0), enemy.Life);
             });
         }
 

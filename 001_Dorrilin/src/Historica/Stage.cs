@@ -281,7 +281,12 @@ namespace Dorrilin.Historica
                 PlayerDispatcher.CallbackCommit(p);
             }
             foreach (PlayerShot s in _playerShots.Current)
+            {
                 PlayerShotDispatcher.CallbackCommit(s);
+                // 当たって消えたショットも次の真フレームに記録し、ゴーストが当たった所までたどれるようにする
+                if (s.Attack == 0)
+                    _playerShots.History.Add(s);
+            }
             foreach (Enemy e in _enemies.Current)
                 EnemyDispatcher.CallbackCommit(e);
             foreach (EnemyShot s in _enemyShots.Current)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Dorrilin.Historica;
 using Microsoft.DirectX;
@@ -12,7 +11,9 @@ namespace Dorrilin.Tests
     {
         private static int Score(Stage stage)
         {
-            return (int)typeof(Stage).GetField("_score", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(stage);
+            BackGround record;
+            Assert.True(stage.QueryObjectInfoInStageFrame(out record, 1, stage.StageFrameCount));
+            return record.Score;
         }
 
         [Fact]

@@ -116,5 +116,37 @@ namespace Dorrilin.Tests
                 Assert.Equal(1 + 4 + 4, Stage._EnemyShotHeaders.Count);
             });
         }
+
+        [Fact]
+        public void ReverseOverADestructionTakesBackItsScore()
+        {
+            string name = GameData.SelectTestStage(0);
+            GameData.Run(engine =>
+            {
+                Stage stage = new Stage(engine);
+                IEnumerator<Scene> loop = stage.MainLoop().GetEnumerator();
+                EngineTests.Key(engine, Keys.X, true);
+                while (stage.StageFrameCount < 90)
+                    GameData.Step(loop);
+                BackGround record;
+                Assert.True(stage.QueryObjectInfoInStageFrame(out record, 1, 90));
+                int score = record.Score;
+                Assert.True(score > 0);
+
+                // Time run back to the start brings the enemy back and takes its score with it.
+                EngineTests.Key(engine, Keys.Down, true);
+                while (stage.StageFrameCount > 0)
+                    GameData.Step(loop);
+                EngineTests.Key(engine, Keys.Down, false);
+                Scene next = GameData.Step(loop);
+                Assert.True(stage.QueryObjectInfoInStageFrame(out record, 1, 1));
+                Assert.Equal(0, record.Score);
+
+                // Shot down again on the way to the clear, it counts once.
+                while (next == stage)
+                    next = GameData.Step(loop);
+                Assert.Equal(score, HighScore.Instance.Get(name, 0));
+            });
+        }
     }
 }

@@ -81,7 +81,6 @@ namespace Dorrilin.Historica
         private byte _input, _prevInput;
         private static readonly GameActions[] InputBits = {
             GameActions.Up, GameActions.Right, GameActions.Down, GameActions.Left, GameActions.Shot, GameActions.Barrier };
-        private int _score = 0;
         private int _livePlayerID;
         private bool _playerHit = false;
         private bool _invinciblePending = false;
@@ -99,6 +98,8 @@ namespace Dorrilin.Historica
         /// <summary>一番新しい自機ゴーストのUniqueID（いなければ0）</summary>
         public int LastPlayerID = 0;
 
+        /// <summary>得点。背景のレコードにあり、時間を戻すと一緒に戻る</summary>
+        private int Score { get { return _backGrounds.Current[0].Score; } }
         public int LoopCount { get { return StageFrameCount / Data.Step.interval; } }
         public double ContinuousLoopCount { get { return StageFrameCount / (double)Data.Step.interval; } }
         public double Phase { get { return ContinuousLoopCount - LoopCount; } }
@@ -246,7 +247,7 @@ namespace Dorrilin.Historica
             _replay.Save(GameHelper.GetNextReplayFile());
             ClearState state = reason == GameOverReason.Clear ?
                 (_playerHit ? ClearState.Cleared : ClearState.NoMissCleared) : ClearState.Failed;
-            HighScore.Instance.Update(Stages.Instance.Index[_stageIndex].name, _level, _score, Data.MaxScore, state);
+            HighScore.Instance.Update(Stages.Instance.Index[_stageIndex].name, _level, Score, Data.MaxScore, state);
             yield return new GameOver(Engine, reason.Value);
         }
 
@@ -489,7 +490,7 @@ namespace Dorrilin.Historica
             d.UpdateValue("StageFrame", StageFrameCount);
             d.UpdateValue("Lap", LoopCount);
             d.UpdateValue("Phase", (float)Phase);
-            d.UpdateValue("Score", _score);
+            d.UpdateValue("Score", Score);
             d.UpdateValue("Players", _players.Current.Length);
             d.UpdateValue("PlayerShots", _playerShots.Current.Length);
             d.UpdateValue("Enemies", _enemies.Current.Length);
@@ -610,7 +611,7 @@ namespace Dorrilin.Historica
 
         public bool AddScore(int score, float ratio)
         {
-            _score += (int)(score * ratio);
+            _backGrounds.Current._buffer[0].Score += (int)(score * ratio);
             return true;
         }
 

@@ -9,13 +9,6 @@ namespace Dorrilin.Tests
 {
     public class ReplayTests
     {
-        private static int Score(Stage stage)
-        {
-            BackGround record;
-            Assert.True(stage.QueryObjectInfoInStageFrame(out record, 1, stage.StageFrameCount));
-            return record.Score;
-        }
-
         [Fact]
         public void PlayedStageIsSavedAndTheDemoReplaysItToTheSameScore()
         {
@@ -35,7 +28,7 @@ namespace Dorrilin.Tests
                     EngineTests.Key(engine, Keys.Right, frame >= 50 && frame < 80);
                     GameData.Step(loop);
                     positions.Add(stage.GetPlayer(-1).Position);
-                    scores.Add(Score(stage));
+                    scores.Add(GameData.Score(stage));
                     // The frame's input byte drives the key state; a hit is a bit new to this frame.
                     Assert.Equal(frame >= 20 && frame < 40, stage.GetKeyState(GameActions.Left));
                     Assert.Equal(frame == 20 || frame == 50, stage.GetKeyHitState(GameActions.Left) || stage.GetKeyHitState(GameActions.Right));
@@ -63,7 +56,7 @@ namespace Dorrilin.Tests
                     {
                         GameData.Step(loop);
                         Assert.Equal(positions[frame], demo.GetPlayer(-1).Position);
-                        Assert.Equal(scores[frame], Score(demo));
+                        Assert.Equal(scores[frame], GameData.Score(demo));
                     }
                     // Played to its end, the demo returns to the title.
                     Scene next = demo;

@@ -54,6 +54,14 @@ namespace Dorrilin.Tests
             return name;
         }
 
+        /// <summary>The stage's score, which is kept in the background's record of this frame.</summary>
+        public static int Score(Stage stage)
+        {
+            BackGround record;
+            Assert.True(stage.QueryObjectInfoInStageFrame(out record, 1, stage.StageFrameCount));
+            return record.Score;
+        }
+
         /// <summary>Runs one frame of the scene's loop and returns the scene it yielded.</summary>
         public static Scene Step(IEnumerator<Scene> loop)
         {

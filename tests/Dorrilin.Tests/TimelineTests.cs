@@ -128,9 +128,7 @@ namespace Dorrilin.Tests
                 EngineTests.Key(engine, Keys.X, true);
                 while (stage.StageFrameCount < 90)
                     GameData.Step(loop);
-                BackGround record;
-                Assert.True(stage.QueryObjectInfoInStageFrame(out record, 1, 90));
-                int score = record.Score;
+                int score = GameData.Score(stage);
                 Assert.True(score > 0);
 
                 // Time run back to the start brings the enemy back and takes its score with it.
@@ -139,8 +137,8 @@ namespace Dorrilin.Tests
                     GameData.Step(loop);
                 EngineTests.Key(engine, Keys.Down, false);
                 Scene next = GameData.Step(loop);
-                Assert.True(stage.QueryObjectInfoInStageFrame(out record, 1, 1));
-                Assert.Equal(0, record.Score);
+                Assert.Equal(1, stage.StageFrameCount);
+                Assert.Equal(0, GameData.Score(stage));
 
                 // Shot down again on the way to the clear, it counts once.
                 while (next == stage)

@@ -191,9 +191,8 @@ namespace Dorrilin
             #endregion
             public EnemyInfoAttribute Info
             {
-                // For a struct, GetType always returns Enemy itself, and the value is boxed for
-                // the call.
-                get { return EnemyInfoAttribute.GetAttribute(this.GetType()); }
+                // Looked up by Type among the registered enemy classes; null when none has it.
+                get { EnemyInfoAttribute info; EnemyDispatcher.EnemyInfoMapper.TryGetValue(Type, out info); return info; }
             }
 
             public bool IsGhost

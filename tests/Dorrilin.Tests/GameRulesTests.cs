@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Dorrilin.Historica;
 using Dorrilin.orzEngine;
+using Dorrilin.Util;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using DI = Microsoft.DirectX.DirectInput;
@@ -171,6 +172,18 @@ namespace Dorrilin.Tests
         }
 
         [Fact]
+        public void DictionaryReadsBackEveryValueWriteXmlWrote()
+        {
+            var d = new SerializableDictionary { ["b"] = true, ["c"] = new ColorValue(0.5f, 0, 0, 1), ["f"] = 1.5f, ["x"] = 2.5, ["s"] = "hi" };
+            var text = new StringWriter();
+            using (XmlWriter w = XmlWriter.Create(text))
+                d.WriteXml(w);
+            var read = new SerializableDictionary();
+            read.ReadXml(XmlReader.Create(new StringReader(text.ToString())));
+            Assert.Equal(d, read);
+        }
+
+        [Fact]
         public void ShapeReadsClampsIndexesDrawsAndBreaksIntoDebris()
         {
             string name = "test-" + Guid.NewGuid() + ".xml", path = "data/Shapes/" + name;
@@ -222,6 +235,13 @@ namespace Dorrilin.Tests
                 Assert.Equal(new[] { 20, 40 }, h.GetObjectsArray(1).Select(x => x.UniqueID));
                 Assert.Empty(h.GetObjectsArray(2));
             }
+            store.Add(E(50, 5)); store.EndFrame();
+            store.Add(E(60, 6)); store.Add(E(10, 7)); store.EndFrame();
+            store.DeleteFrameRange(1, 2);
+            Assert.Equal(new[] { 30, 10, 20 }, store.GetObjectsArray(0).Select(x => x.UniqueID));
+            Assert.Empty(store.GetObjectsArray(1).Concat(store.GetObjectsArray(2)));
+            Assert.True(store.TryGetObject(out Enemy d, 3, 10) && d.X == 7);
+            Assert.True(store.TryGetObject(out d, 3, 60) && d.X == 6);
         }
 
         [Fact]
@@ -235,6 +255,11 @@ namespace Dorrilin.Tests
                 Course c = Course.ReadCourse(file, 4);
                 Near(new[] { V(0, 0), V(15, 5), V(20, 10), V(5, 5) }, new[] { 0, 1, 2, -1 }.Select(c.GetPosition));
                 Assert.Equal(new[] { 0.5, 0.352, -0.648 }, new[] { 0, 1, 3 }.Select(f => Math.Round(c.GetDirection(f), 3)));
+                // A second course keeps its own samples.
+                Course other = new Course { TimeSpan = 10, Scale = 1, _edges = { new Course.EdgeElement { x = 7, y = 3 } } };
+                other.Create(4);
+                Near(7, 3, other.GetPosition(0));
+                Near(0, 0, c.GetPosition(0));
                 File.Delete(file);
                 Assert.Null(Course.ReadCourse(file, 4));
             }
@@ -242,6 +267,31 @@ namespace Dorrilin.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void SplineRunsThroughItsPathPointsAndKeepsItsEndSlopesBeyondThem()
+        {
+            var bump = new Spline<float, FloatCalculator>(new Dictionary<float, EdgeInfo<float>> {
+                [0] = new EdgeInfo<float>(0, 0), [2] = new EdgeInfo<float>(0, 0) }, new Dictionary<float, float> { [1] = 1 });
+            Assert.Equal(new[] { 0.5f, 1f, 0.5f }, new[] { bump[0.5f], bump[1], bump[1.5f] });
+            var line = new Spline<float, FloatCalculator>(new Dictionary<float, EdgeInfo<float>> {
+                [0] = new EdgeInfo<float>(0, 1), [2] = new EdgeInfo<float>(2, 1) });
+            Assert.Equal(new[] { 1f, 1f, 1f }, new[] { line.Derivative(-1), line.Derivative(1.5f), line.Derivative(3) });
+            // Edges either side of zero with no path points between them join in a straight line.
+            var flat = new Spline<float, FloatCalculator>(new Dictionary<float, EdgeInfo<float>> {
+                [-1] = new EdgeInfo<float>(5, 0), [1] = new EdgeInfo<float>(5, 0) });
+            Assert.Equal(5f, flat[0]);
+            Assert.Contains(default(Segment<object>), new HashSet<Segment<object>> { default(Segment<object>) });
+        }
+
+        [Fact]
+        public void EnemyAndBackGroundInfoComeFromTheClassOfTheirType()
+        {
+            GameData.Load();
+            Assert.Equal(EnemyType.Zako03, new Enemy { Type = EnemyType.Zako03 }.Info.Type);
+            Assert.Equal("Enemy07.xml", new Enemy { Type = EnemyType.Zako07 }.Info.ShapeName);
+            Assert.Equal(BackGroundType.Default, new BackGround { Type = BackGroundType.Default }.Info.Type);
         }
 
         static CollisionInfo Box(CollisionInfo i) { i.UpdateBoundingBox(); return i; }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using Dorrilin.Historica;
+using Dorrilin.audio;
 using Dorrilin.orzEngine;
 using Xunit;
 
@@ -93,7 +95,8 @@ namespace Dorrilin.Tests
                     double phase = stage.Phase;
                     next = GameData.Step(loop);
                     Enemy enemy;
-                    if (killPhase < 0 && stage.QueryObjectInfoInStageFrame(out enemy, 1, stage.StageFrameCount) && enemy.Life <= 0)
+                    // A destroyed enemy is dropped from the stage.
+                    if (killPhase < 0 && !stage.QueryObjectInfoInStageFrame(out enemy, 1, stage.StageFrameCount))
                         killPhase = phase;
                 }
                 EngineTests.Key(engine, Keys.X, false);
@@ -105,6 +108,10 @@ namespace Dorrilin.Tests
                 Assert.Equal(score, HighScore.Instance.Get(name, 0));
                 Assert.Equal(ClearState.NoMissCleared, HighScore.Instance.GetState(name, 0));
                 Assert.Equal(200, GameHelper.GetMaxScore());
+                BackGround background;
+                Assert.True(stage.QueryObjectInfoInStageFrame(out background, 1, 0));
+                // The background's Construct set up its record.
+                Assert.Equal(-1, background.DamagedEnemy);
 
                 IEnumerator<Scene> gameOver = Assert.IsType<GameOver>(next).MainLoop().GetEnumerator();
                 GameData.Step(gameOver);
@@ -132,6 +139,28 @@ namespace Dorrilin.Tests
                 EngineTests.Key(engine, Keys.Escape, true);
                 Assert.IsType<GameOver>(GameData.Step(loop));
                 Assert.Equal(ClearState.Failed, HighScore.Instance.GetState(name, 1));
+            });
+        }
+
+        [Fact]
+        public void EnemiesPlayTheirShotSoundOnlyWhenTheyFire()
+        {
+            string seFile = Path.GetTempFileName();
+            File.WriteAllText(seFile, "敵03.ショット\n敵05.ショット\n");
+            AudioController.LoadSE(seFile, "");
+            File.Delete(seFile);
+            GameData.SelectTestStage(0, "testdata/sound");
+            GameData.Run(engine =>
+            {
+                Stage stage = new Stage(engine);
+                IEnumerator<Scene> loop = stage.MainLoop().GetEnumerator();
+                while (stage.StageFrameCount < 100)
+                    GameData.Step(loop);
+                int before = AudioController.PlaySE("敵03.ショット");
+                while (stage.StageFrameCount < 140)
+                    GameData.Step(loop);
+                // In 40 frames Zako03 fires a volley every 5 frames and the attacking Zako05 a shot every 8.
+                Assert.Equal(8 + 5, AudioController.PlaySE("敵03.ショット") - before - 1);
             });
         }
     }

@@ -73,9 +73,8 @@ namespace Dorrilin.Historica
 		/// </summary>
 		public BackGroundInfoAttribute Info
         {
-            // Looks up the attribute on the runtime type of this value, and returns null when that
-            // type has none.
-            get { return BackGroundInfoAttribute.GetAttribute(GetType()); }
+            // Looked up by Type among the registered background classes; null when none has it.
+            get { BackGroundInfoAttribute info; BackGroundDispatcher.BackGroundInfoMapper.TryGetValue(Type, out info); return info; }
         }
 
 		/// <summary>

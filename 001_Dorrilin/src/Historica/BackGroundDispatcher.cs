@@ -50,11 +50,7 @@ namespace Dorrilin.Historica
             if (BackGroundHelpers.ContainsKey(background.Type))
                 BackGroundHelpers[background.Type].CallbackDraw(ref background,_layer);
         }
-        /// <summary>
-        /// The background is passed by value, so changes the helper makes through the ref go only
-        /// to this copy.
-        /// </summary>
-        public static void CallbackConstruct(BackGround background)
+        public static void CallbackConstruct(ref BackGround background)
         {
             if (BackGroundHelpers.ContainsKey(background.Type))
                 BackGroundHelpers[background.Type].CallbackConstruct(ref background);

@@ -24,9 +24,9 @@ namespace Dorrilin.Historica {
 		[XmlIgnore]
 		int _loopFrame;
 		[XmlIgnore]
-		static List<Vector2> course = new List<Vector2>();
+		List<Vector2> course = new List<Vector2>();
 		[XmlIgnore]
-		static List<float> courseDir = new List<float>();
+		List<float> courseDir = new List<float>();
 
 		public static Course ReadCourse(string filename, int loopFrame) {
 			XmlSerializer xs = new XmlSerializer(typeof(Course));

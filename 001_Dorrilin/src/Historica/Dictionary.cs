@@ -147,7 +147,7 @@ namespace Dorrilin.Historica
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 // value要素に読み込みがあるまでは
-                if (!reader.ReadToFollowing("value")) { return; }
+                if (!reader.IsStartElement("value") && !reader.ReadToFollowing("value")) { return; }
 
                 // <value name=”InitRot” type=”single”>-0.5f</value>
                 string name = reader.GetAttribute("name");
@@ -177,23 +177,28 @@ namespace Dorrilin.Historica
                         // Color値
                         reader.Read();
                         SerializableColorValue col = (SerializableColorValue)colorSz.Deserialize(reader);
+                        reader.ReadEndElement();
                         val = col.GetValue();
                         break;
                     case "Vector2":
                         // Vector2
                         reader.Read();
                         SerializableVector2 v2 = (SerializableVector2)vector2Sz.Deserialize(reader);
+                        reader.ReadEndElement();
                         val = v2.GetValue();
                         break;
                     case "Vector3":
                         // Vector3
                         reader.Read();
                         SerializableVector3 v3 = (SerializableVector3)vector3Sz.Deserialize(reader);
+                        reader.ReadEndElement();
                         val = v3.GetValue();
                         break;
                     default:
                         // あとは賭けてみる
+                        reader.Read();
                         val = objSz.Deserialize(reader);
+                        reader.ReadEndElement();
                         break;
                 }
                 // 辞書に登録

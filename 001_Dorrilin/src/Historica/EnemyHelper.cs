@@ -249,7 +249,8 @@ namespace Dorrilin.Historica
 				e.Ratio = (int)(ratio * 100);
 				GameHelper.AddNewEffect(EffectType.AddScore, ref e._effect);
 
-				Destruct(CommitResult.DropByCrash);
+				// CallbackCommit runs Destruct(DropByCrash) and drops the enemy.
+				return CommitResult.DropByCrash;
 			}
 			//最後に体力をヒットパワー分減らす
 			Life -= (int)Damage;

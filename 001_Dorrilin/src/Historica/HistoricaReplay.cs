@@ -219,16 +219,20 @@ namespace Dorrilin.Historica {
 
 
 		public void DeleteFrameRange(int startTrueFrame, int endTrueFrame) {
-			int startIndex = Index[startTrueFrame];
-			int endIndex = Index[endTrueFrame + 1] - 1;
+			int startIndex = startTrueFrame == 0 ? 0 : Index[startTrueFrame - 1];
+			int endIndex = Index[endTrueFrame] - 1;
 			int deleteCount = endIndex - startIndex + 1;
 			//IDsは全体から※削除する
 			IDs.RemoveRange(startIndex, deleteCount);
 			History.RemoveRange(startIndex, deleteCount);
+			// The IDs left after the range point into History, which moved down by deleteCount.
+			for (int i = startIndex; i < IDs.Count; i++) {
+				IDs[i] = new IdToIndex(IDs[i].UniqueID, IDs[i].Index - deleteCount);
+			}
 			//Historyは後ろを詰める
 			int t = 0;
 			for (t = startTrueFrame; t <= endTrueFrame; t++) {
-				Index[t] = 0; //index[startTrueFrame]は先頭を指すため
+				Index[t] = startIndex; // The deleted frames are left empty at the place they held.
 			}
 			// Entries still at 0 are left alone instead of being shifted negative. This covers
 			// both the frames just cleared and frames never written.

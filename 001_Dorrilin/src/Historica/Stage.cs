@@ -156,7 +156,7 @@ namespace Dorrilin.Historica
             BackGround bg = new BackGround();
             bg.Type = BackGroundType.Default;
             bg.UniqueID = ++_backGrounds.LastID;
-            BackGroundDispatcher.CallbackConstruct(bg);
+            BackGroundDispatcher.CallbackConstruct(ref bg);
             _backGrounds.Next.Add(bg);
 
             Player player = new Player();

@@ -221,11 +221,11 @@ namespace Dorrilin.Util
 
 			// Combines the four hashes in field order, so swapping values changes the result:
 			// hashes 1, 2, 3, 4 give ((1*29+2)*29+3)*29+4 = 26162. Overflow wraps around unless
-			// the build enables checked arithmetic.
-			hashCode = this.a0.GetHashCode();
-			hashCode = 29 * hashCode + this.a1.GetHashCode();
-			hashCode = 29 * hashCode + this.a2.GetHashCode();
-			hashCode = 29 * hashCode + this.a3.GetHashCode();
+			// the build enables checked arithmetic. A null field hashes as 0, as Equals allows it.
+			hashCode = this.a0 == null ? 0 : this.a0.GetHashCode();
+			hashCode = 29 * hashCode + (this.a1 == null ? 0 : this.a1.GetHashCode());
+			hashCode = 29 * hashCode + (this.a2 == null ? 0 : this.a2.GetHashCode());
+			hashCode = 29 * hashCode + (this.a3 == null ? 0 : this.a3.GetHashCode());
 
 			return hashCode;
 		}

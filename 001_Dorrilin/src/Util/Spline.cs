@@ -164,6 +164,7 @@ namespace Dorrilin.Util
             // Relies on dictionary enumeration order matching ascending keys; callers must insert
             // keys in increasing order.
             Dictionary<float, T>.Enumerator pe = pathes.GetEnumerator();
+            bool pathLeft = pe.MoveNext();
             Dictionary<float, EdgeInfo<T>>.Enumerator ee = edges.GetEnumerator();
 
             while (ee.MoveNext())
@@ -191,10 +192,8 @@ namespace Dorrilin.Util
                 }
                 float nextKey = nextEdge.Current.Key;
 
-                do
+                while (pathLeft)
                 {
-                    // pe.Current is read before any MoveNext on the first pass, so the first path
-                    // point is not taken from a valid position.
                     float pathKey = pe.Current.Key;
                     if (nextKey <= pathKey)
                     {
@@ -204,7 +203,8 @@ namespace Dorrilin.Util
                     {
                         internalSegs[pathKey] = new Segment<T>(pe.Current.Value, new T(), new T(), new T());
                     }
-                } while (pe.MoveNext());
+                    pathLeft = pe.MoveNext();
+                }
                 // The end edge is stored again here and then becomes the start of the next
                 // segment.
                 internalSegs[nextKey] = new Segment<T>(nextEdge.Current.Value.position, nextEdge.Current.Value.derivative, new T(), new T());
@@ -285,7 +285,7 @@ namespace Dorrilin.Util
                 for (int i = 0; i < count - 1; i++)
                 {
                     h_s[i] = keys[i + 1] - keys[i];
-                    g_s[i] = new Number<T, C>(segs[i + 1].a0) - new Number<T, C>(segs[i].a1);
+                    g_s[i] = new Number<T, C>(segs[i + 1].a0) - new Number<T, C>(segs[i].a0);
                 }
 
                 for (int i = 0; i < count - 2; i++)
@@ -392,9 +392,9 @@ namespace Dorrilin.Util
             Dictionary<float, Segment<T>>.Enumerator first = segments.GetEnumerator(), itr = first;
             first.MoveNext();
             itr = first;
-            // Outside the range this returns the same linear value as Interpolation, not a slope.
+            // Outside the range Interpolation is a straight line, so the slope is that point's a1.
             if (key < first.Current.Key)
-                return (T)((key - first.Current.Key) * new Number<T, C>(first.Current.Value.a1) + first.Current.Value.a0);
+                return first.Current.Value.a1;
             do
             {
                 if (!itr.MoveNext()) break;
@@ -405,7 +405,7 @@ namespace Dorrilin.Util
                 }
             } while (first.MoveNext());
 
-            return (T)((key - first.Current.Key) * new Number<T, C>(first.Current.Value.a1) + first.Current.Value.a0);
+            return first.Current.Value.a1;
         }
 
     }

@@ -46,8 +46,8 @@ namespace Dorrilin.Historica.Enemies
 			{
 				GameHelper.AddNewEnemyShot(EnemyShotType.Shot3, Position, 0.5f, Speed, 30, UniqueID);
 				GameHelper.AddNewEnemyShot(EnemyShotType.Shot3, Position, 1.5f, Speed, 30, UniqueID);
+				audio.AudioController.PlaySE("敵03.ショット", 100);
 			}
-			audio.AudioController.PlaySE("敵03.ショット", 100);
 		}
 
 		public override void SetCollision()

@@ -94,10 +94,8 @@ namespace Dorrilin.Historica.Enemies
                             20,
                             UniqueID
                             );
+                        AudioController.PlaySE("敵05.ショット");
                     }
-                    // The shot sound is requested on every attack update, not only on updates that
-                    // fire a shot.
-                    AudioController.PlaySE("敵05.ショット");
                     break;
             }
         }

@@ -79,8 +79,9 @@ namespace Dorrilin
                 {
                     return new Settings();
                 }
-                Settings result = (Settings)xmlS.Deserialize(fs);
-                fs.Close();
+                Settings result;
+                using (fs)
+                    result = (Settings)xmlS.Deserialize(fs);
 
                 return result;
             }

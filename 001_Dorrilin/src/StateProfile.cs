@@ -50,10 +50,11 @@ namespace Dorrilin
 
                 try
                 {
-                    FileStream fs = new FileStream(fileName, FileMode.Open);
-                    Replay replay = (Replay)xmlS.Deserialize(fs);
-                    fs.Close();
-                    return replay;
+                    using (FileStream fs = new FileStream(fileName, FileMode.Open))
+                    {
+                        Replay replay = (Replay)xmlS.Deserialize(fs);
+                        return replay;
+                    }
                 }
                 catch (Exception e)
                 {
@@ -160,7 +161,7 @@ namespace Dorrilin
             public static HighScore Create()
             {
                 XmlSerializer xmlS = new XmlSerializer(typeof(HighScore));
-                FileStream fs;
+                FileStream fs = null;
 
                 try
                 {
@@ -178,6 +179,7 @@ namespace Dorrilin
                 }
                 catch (Exception e)
                 {
+                    if (fs != null) fs.Close();
                 }
                 return new HighScore();
             }

@@ -38,8 +38,9 @@ namespace Dorrilin.Historica {
 				// from Deserialize.
 				return null;
 			}
-			Course c = (Course)xs.Deserialize(fs);
-			fs.Close();
+			Course c;
+			using (fs)
+				c = (Course)xs.Deserialize(fs);
 			c.Create(loopFrame);
 			return c;
 		}

@@ -234,9 +234,8 @@ namespace Dorrilin.Historica
                     case "String":
                     case "Int32":
                     case "Single":
-                        // ToString uses the current culture, so a float saved with a comma decimal
-                        // separator may not be read back by ReadElementContentAsFloat.
-                        writer.WriteValue(target.ToString());      // 値を文字列で
+                        // WriteValue writes a float with XmlConvert, as ReadElementContentAsFloat reads it.
+                        writer.WriteValue(target);      // 値を文字列で
                         break;
                     case "ColorValue":
                         // Colours and vectors are wrapped in their Serializable classes because

@@ -140,9 +140,10 @@ namespace Dorrilin.Historica
                 return null;
             }
 
-            // A deserialize failure throws, and in that case fs is not closed.
-            StageDef sd = (StageDef)serialorzer.Deserialize(fs);
-            fs.Close();
+            // A deserialize failure throws; using closes fs either way.
+            StageDef sd;
+            using (fs)
+                sd = (StageDef)serialorzer.Deserialize(fs);
 			
 			// 最大フレーム
             sd.Limit = (int)(sd.TotalFrame * 1.5f);

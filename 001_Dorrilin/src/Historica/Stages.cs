@@ -128,8 +128,9 @@ namespace Dorrilin.Historica
 				return null;
 			}
 			
-			Stages sts = (Stages)xs.Deserialize(fs);
-			fs.Close();
+			Stages sts;
+			using (fs)
+				sts = (Stages)xs.Deserialize(fs);
 
 			return sts;
 		}

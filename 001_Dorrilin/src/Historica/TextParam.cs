@@ -48,7 +48,7 @@ namespace Dorrilin.Historica
 			try
 			{
 				// FileMode.Create truncates an existing file. Only the open is guarded; errors
-				// while writing XML propagate.
+				// while writing XML propagate after the file is closed.
 				fs = new FileStream( filename, FileMode.Create );
 			}
 			catch( System.Exception )
@@ -59,16 +59,20 @@ namespace Dorrilin.Historica
 			//XmlReader と XmlWriter は抽象クラスで、直接インスタンスを
 			//作成することはできない。Createメソッドを使う。
 			XmlWriter xw = XmlWriter.Create( fs );
+			try
+			{
+				//Xml形式出力
+				Instance.WriteXml( xw );
 
-			//Xml形式出力
-			Instance.WriteXml( xw );
-
-			//実行
-			xw.Flush();
-			fs.Flush();
-
-			//ファイル閉じる
-			fs.Close();
+				//実行
+				xw.Flush();
+				fs.Flush();
+			}
+			finally
+			{
+				//ファイル閉じる
+				fs.Close();
+			}
 
 			return true;
 		}
@@ -90,10 +94,15 @@ namespace Dorrilin.Historica
 
 			//データを入れる
 			XmlReader xr = XmlReader.Create( fs );
-			Instance.ReadXml( xr );
-
-			//ファイル閉じる
-			fs.Close();
+			try
+			{
+				Instance.ReadXml( xr );
+			}
+			finally
+			{
+				//ファイル閉じる
+				fs.Close();
+			}
 			return true;
 		}
 		/// <summary>ファイル名</summary>

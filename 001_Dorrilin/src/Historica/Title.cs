@@ -104,8 +104,8 @@ namespace Dorrilin.Historica
                             // ゲームスタートへ移行
                             AudioController.PlaySE("タイトル画面.決定");
                             // The stage scene is yielded before drawing, so this frame is not
-                            // drawn. When control returns to this loop, count is not reset, so in
-                            // demo mode the next frame starts a stage again.
+                            // drawn. The scene loop never comes back to this loop: the title
+                            // returns as a new Title, whose count starts again at 0.
                             yield return new Stage(this.Engine);
                         }
 

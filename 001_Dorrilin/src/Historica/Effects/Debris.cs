@@ -58,15 +58,14 @@ namespace Dorrilin.Historica.Effects
             get { return (Position + Position2 + Position3) * (1F / 3); }
         }
         /// <summary>
-        /// All three corners turn about the same centroid, taken before any corner moves; the
-        /// centroid is a property, so it is read again after each corner moves, giving a slightly
-        /// shifted centre.
+        /// All three corners turn about the same centroid, taken before any corner moves.
         /// </summary>
         public override void Update()
         {
-            Position = Util.RotateVector(Position, Center, Rotation) + Velocity;
-            Position2 = Util.RotateVector(Position2, Center, Rotation) + Velocity;
-            Position3 = Util.RotateVector(Position3, Center, Rotation) + Velocity;
+            Microsoft.DirectX.Vector2 center = Center;
+            Position = Util.RotateVector(Position, center, Rotation) + Velocity;
+            Position2 = Util.RotateVector(Position2, center, Rotation) + Velocity;
+            Position3 = Util.RotateVector(Position3, center, Rotation) + Velocity;
         }
 
         public override CommitResult Commit()

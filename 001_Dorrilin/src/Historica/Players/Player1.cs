@@ -24,7 +24,7 @@ namespace Dorrilin.Historica.Players
             // Damage and speed are shared out so a wider spread is not stronger. With 4 shots,
             // power 100 becomes 25 each and speed is divided by 2.
             power = (ushort)(power / numShots);
-            velocity = (ushort)(velocity / Math.Sqrt(numShots));
+            velocity = (float)(velocity / Math.Sqrt(numShots));
 
             if (numShots == 1)
                 GameHelper.AddNewPlayerShot(

@@ -86,21 +86,20 @@ namespace Dorrilin.orzEngine
     }
 
     /// <summary>
-    /// Drains this window's pending messages without blocking. Returns false once the form is gone
+    /// Drains the thread's pending messages, for any of its windows, without blocking. Returns false once the form is gone
     /// or WM_QUIT arrives, true when the queue is empty.
     /// </summary>
     public bool ProcessMessage()
     {
       while (true)
       {
-        // Checked on every pass because a dispatched message can destroy the form, and reading
-        // Handle afterwards would create a new one.
+        // Checked on every pass because a dispatched message can destroy the form.
         if (!Created)
         {
           return false;
         }
         Win32MSG msg = new Win32MSG();
-        int r = PeekMessage(out msg, Handle, 0, 0, 1);
+        int r = PeekMessage(out msg, IntPtr.Zero, 0, 0, 1);
         if (r < 0) throw new Exception();
         // Nothing pending: the caller gets control back and can run a frame.
         if (r == 0) return true;

@@ -86,8 +86,8 @@ namespace Dorrilin.orzEngine
     }
 
     /// <summary>
-    /// Drains the thread's pending messages, for any of its windows, without blocking. Returns false once the form is gone
-    /// or WM_QUIT arrives, true when the queue is empty.
+    /// Drains the thread's pending messages, for any of its windows, without blocking. Returns
+    /// false once the form is gone or WM_QUIT arrives, true when the queue is empty.
     /// </summary>
     public bool ProcessMessage()
     {

@@ -199,12 +199,11 @@ namespace Dorrilin.Historica
 		{
 			set
 			{
-				float Speed = value.Length();
+				float speed = value.Length();
 				// Direction is atan2(X, Y)/π, in half-turns within (-1, 1], zero along +Y.
-				// Example: (0, 2) gives Direction 0, Speed 2; (1, 0) gives 0.5. The local Speed
-				// shadows the field, hence this.Speed.
-				this.Direction = (float) ( Math.Atan2( (double) value.X, (double) value.Y ) / Math.PI );
-				this.Speed = Speed;
+				// Example: (0, 2) gives Direction 0, Speed 2; (1, 0) gives 0.5.
+				this.Direction = (float) ( Math.Atan2( value.X, value.Y ) / Math.PI );
+				this.Speed = speed;
 			}
 			get
 			{

@@ -24,14 +24,14 @@ namespace Dorrilin.Historica
         /// <summary>
         /// Looks up the effect's type in the stage header table by unique ID.
         /// </summary>
-        public static EffectType GetShotType(ref Effect shot)
+        public static EffectType GetEffectType(ref Effect effect)
         {
-            return Stage._EffectHeaders[shot.UniqueID].Type;
+            return Stage._EffectHeaders[effect.UniqueID].Type;
         }
 
-        public static int GetShotTypeID(ref Effect shot)
+        public static int GetEffectTypeID(ref Effect effect)
         {
-            return (int)GetShotType(ref shot);
+            return (int)GetEffectType(ref effect);
         }
         /// <summary>
         /// Gives the stage to every effect helper, which keep their own reference.
@@ -49,21 +49,21 @@ namespace Dorrilin.Historica
         static EffectDispatcher()
         {
             Assembly assem = Assembly.GetCallingAssembly();
-            List<Type> alConst = new List<Type>();
+            List<Type> helperTypes = new List<Type>();
             foreach (Type t in assem.GetTypes())
             {
                 if (t.Namespace == "Dorrilin.Historica.Effects")
                 {
                     if (!t.IsNested)
                     {
-                        alConst.Add(t);
+                        helperTypes.Add(t);
                     }
                 }
             }
-            EffectHelpers = new EffectHelper[alConst.Count];
-            EffectInfoMapper = new EffectInfoAttribute[alConst.Count];
-            EffectShapes = new Shape[alConst.Count];
-            foreach (Type t in alConst)
+            EffectHelpers = new EffectHelper[helperTypes.Count];
+            EffectInfoMapper = new EffectInfoAttribute[helperTypes.Count];
+            EffectShapes = new Shape[helperTypes.Count];
+            foreach (Type t in helperTypes)
             {
                 EffectInfoAttribute attr = EffectInfoAttribute.GetAttribute(t);
                 EffectHelpers[(int)attr.Type] = t.GetConstructor(Type.EmptyTypes).Invoke(Type.EmptyTypes) as EffectHelper;
@@ -80,18 +80,18 @@ namespace Dorrilin.Historica
                 EffectShapes[(int)attr.Type] = s;
             }
         }
-        public static void CallbackUpdate(ref Effect shot, int index)
+        public static void CallbackUpdate(ref Effect effect, int index)
         {
-            EffectHelpers[GetShotTypeID(ref shot)].CallbackUpdate(ref shot, index);
+            EffectHelpers[GetEffectTypeID(ref effect)].CallbackUpdate(ref effect, index);
         }
-        public static void CallbackCommit(Effect shot)
+        public static void CallbackCommit(Effect effect)
         {
-            EffectHelpers[GetShotTypeID(ref shot)].CallbackCommit(ref shot);
+            EffectHelpers[GetEffectTypeID(ref effect)].CallbackCommit(ref effect);
         }
-        public static void CallbackDraw(Effect shot)
+        public static void CallbackDraw(Effect effect)
         {
-            int type = GetShotTypeID(ref shot);
-            EffectHelpers[type].CallbackDraw(ref shot, EffectShapes[type]);
+            int type = GetEffectTypeID(ref effect);
+            EffectHelpers[type].CallbackDraw(ref effect, EffectShapes[type]);
         }
         /// <summary>
         /// Commits and clears each shared renderer once per frame.
@@ -105,13 +105,13 @@ namespace Dorrilin.Historica
             }
         }
 
-        public static void CallbackConstruct(ref Effect shot)
+        public static void CallbackConstruct(ref Effect effect)
         {
-            EffectHelpers[GetShotTypeID(ref shot)].CallbackConstruct(ref shot);
+            EffectHelpers[GetEffectTypeID(ref effect)].CallbackConstruct(ref effect);
         }
-        public static void CallbackDestruct(ref Effect shot, CommitResult result)
+        public static void CallbackDestruct(ref Effect effect, CommitResult result)
         {
-            EffectHelpers[GetShotTypeID(ref shot)].CallbackDestruct(ref shot, result);
+            EffectHelpers[GetEffectTypeID(ref effect)].CallbackDestruct(ref effect, result);
         }
     }
 }

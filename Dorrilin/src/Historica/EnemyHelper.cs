@@ -279,19 +279,19 @@ namespace Dorrilin.Historica
 		public virtual void Draw(ShapeRenderer sr, float direction)
 		{
 			//残りループ回数
-			float loopRate = (float)GameHelper.GetStage().ContinuousLoopCount;
+			float continuousLoopCount = (float)GameHelper.GetStage().ContinuousLoopCount;
 			int loopCount = GameHelper.GetStage().LoopCount;
 			//現在ループ中の残りループ回数
-			float currentLoopCount = loopRate - loopCount;
+			float phase = continuousLoopCount - loopCount;
 			//Y 移動量
 			float sy = TextParam.Get<float>("自機.周回ごとのY移動距離");
 			//周回位置
-			Vector2 pos = Position + new Vector2(0, loopRate * sy);
+			Vector2 pos = Position + new Vector2(0, continuousLoopCount * sy);
 			ColorValue lineColor = lineColorNext, triColor = triColorNext;
-			lineColor.Alpha = currentLoopCount * currentLoopCount * 0.5f;
-			triColor.Alpha = currentLoopCount * currentLoopCount * 0.5f;
+			lineColor.Alpha = phase * phase * 0.5f;
+			triColor.Alpha = phase * phase * 0.5f;
 			//次のループにおける予告色で最初にレンダリングする。
-			sr.Draw(pos, _size * (2 - currentLoopCount), direction, lineColor, triColor);
+			sr.Draw(pos, _size * (2 - phase), direction, lineColor, triColor);
 			lineColor = this.lineColor;
 			triColor = this.triColor;
 			//今のループにおけるポイントに描画する。

@@ -49,21 +49,21 @@ namespace Dorrilin.Historica
         {
             // Only the calling assembly is searched for EnemyShots types.
             Assembly assem = Assembly.GetCallingAssembly();
-            List<Type> alConst = new List<Type>();
+            List<Type> helperTypes = new List<Type>();
             foreach (Type t in assem.GetTypes())
             {
                 if (t.Namespace == "Dorrilin.Historica.EnemyShots")
                 {
                     if (!t.IsNested)
                     {
-                        alConst.Add(t);
+                        helperTypes.Add(t);
                     }
                 }
             }
-            EnemyShotHelpers = new EnemyShotHelper[alConst.Count];
-            EnemyShotInfoMapper = new EnemyShotInfoAttribute[alConst.Count];
-            EnemyShotShapes = new Shape[alConst.Count];
-            foreach (Type t in alConst)
+            EnemyShotHelpers = new EnemyShotHelper[helperTypes.Count];
+            EnemyShotInfoMapper = new EnemyShotInfoAttribute[helperTypes.Count];
+            EnemyShotShapes = new Shape[helperTypes.Count];
+            foreach (Type t in helperTypes)
             {
                 EnemyShotInfoAttribute attr = EnemyShotInfoAttribute.GetAttribute(t);
                 EnemyShotHelpers[(int)attr.Type] = t.GetConstructor(Type.EmptyTypes).Invoke(Type.EmptyTypes) as EnemyShotHelper;

@@ -102,8 +102,8 @@ namespace Dorrilin.Historica
 			// Bounds are shifted by DisplayOffset, the same offset added when drawing, so the test
 			// matches what is visible.
 			float top = -margin - GameHelper.GetStage().DisplayOffset;
-			float buttom = top + GameHelper.ScreenSize.Y + margin * 2;
-			return Util.IsInRange<float>(left, X, right) && Util.IsInRange<float>(top, Y, buttom);
+			float bottom = top + GameHelper.ScreenSize.Y + margin * 2;
+			return Util.IsInRange<float>(left, X, right) && Util.IsInRange<float>(top, Y, bottom);
 		}
 
 		protected bool UpdateGhost()

@@ -61,15 +61,15 @@ namespace Dorrilin.Historica {
 						// Characters without a glyph are skipped and do not advance the pen.
 						continue;
 					}
-					Vector2 fbt = ch.topLeft;
-					Vector2 fui = ch.bottomRight;
-					float t = fbt.X + currentPos.X;
+					Vector2 topLeft = ch.topLeft;
+					Vector2 bottomRight = ch.bottomRight;
+					float t = topLeft.X + currentPos.X;
 					if (left > t) left = t;
-					t = fui.X + currentPos.X;
+					t = bottomRight.X + currentPos.X;
 					if (right < t) right = t;
-					t = fbt.Y + currentPos.Y;
+					t = topLeft.Y + currentPos.Y;
 					if (top > t) top = t;
-					t = fui.Y + currentPos.Y;
+					t = bottomRight.Y + currentPos.Y;
 					if (bottom < t) bottom = t;
 					currentPos.X += ch.Size.Width;
 					currentDY = ch.Size.Height;

@@ -191,7 +191,7 @@ namespace Dorrilin
                 System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
                 // 常時使用ライブラリ確認
-                System.Reflection.AssemblyName n = new System.Reflection.AssemblyName(
+                System.Reflection.AssemblyName direct3DXName = new System.Reflection.AssemblyName(
                     "Microsoft.DirectX.Direct3DX, " +
                     "Version=1.0.2911.0, Culture=neutral, " +
                     "PublicKeyToken=31bf3856ad364e35");
@@ -200,7 +200,7 @@ namespace Dorrilin
                 // runs. Without it, the user gets this message instead of a load failure later.
                 try
                 {
-                    System.Reflection.Assembly asm = System.Reflection.Assembly.Load(n);
+                    System.Reflection.Assembly.Load(direct3DXName);
                 }
                 catch
                 {
@@ -227,23 +227,23 @@ namespace Dorrilin
             {
                 // The defaults are windowed and unrotated. Arguments are case-insensitive and
                 // unknown ones are ignored. With both /right and /left, the later one wins.
-                bool w = true;
-                ScreenRotateMode r = ScreenRotateMode.Direct;
+                bool windowed = true;
+                ScreenRotateMode rotate = ScreenRotateMode.Direct;
 
                 foreach (string s in args)
                 {
                     string t = s.ToLower();
                     if (t == "/fullscreen")
                     {
-                        w = false;
+                        windowed = false;
                     }
                     if (t == "/right")
                     {
-                        r = ScreenRotateMode.Right;
+                        rotate = ScreenRotateMode.Right;
                     }
                     if (t == "/left")
                     {
-                        r = ScreenRotateMode.Left;
+                        rotate = ScreenRotateMode.Left;
                     }
                     if (t == "/demo")
                     {
@@ -255,7 +255,7 @@ namespace Dorrilin
                     }
                 }
 
-                Dorrilin.orzEngine.Engine.Run(new EntryPoint(new Game().Play), w, r);
+                Dorrilin.orzEngine.Engine.Run(new EntryPoint(new Game().Play), windowed, rotate);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace Dorrilin.Historica
 				// the loop rate.
 				frame++;
 
-				if (TryWaitForNextTimming(time, out time))
+				if (TryWaitForNextTiming(time, out time))
 				{
 					Engine.UpdateDeviceState();
 					

@@ -74,14 +74,12 @@ namespace Dorrilin.Historica {
 			System.IO.BinaryReader br = new System.IO.BinaryReader(stream);
 			CurrentTrueFrame = br.ReadInt32();
 			LastIndexedFrame = br.ReadInt32();
-			// This value holds History.Count as written by Save, and it is used as an element
-			// count.
-			int dwCount = br.ReadInt32();
+			int historyCount = br.ReadInt32();
 			int numIDs = br.ReadInt32();
 
 			History.Clear(); IDs.Clear();
 
-			for (int i = 0; i < dwCount; i++) {
+			for (int i = 0; i < historyCount; i++) {
 				T element = new T();
 				for (int j = 0; j < element.NumDWORD; j++) {
 					element.Set(j, br.ReadInt32());
@@ -179,10 +177,9 @@ namespace Dorrilin.Historica {
 		#endregion
 		static HistoryStore() {
 			{
-				int a = SizeT / 4;
 				// The static constructor requires the size of T to equal NumDWORD * 4. Otherwise
 				// the first use of HistoryStore<T> fails with TypeInitializationException.
-				if (a != new T().NumDWORD) throw new Exception();
+				if (SizeT / 4 != new T().NumDWORD) throw new Exception();
 			}
 
 			{
@@ -208,9 +205,9 @@ namespace Dorrilin.Historica {
 			History.Add(source); IDs.Add(new IdToIndex(ExtractID(source), index));
 		}
 
-		public void AddRange(IEnumerable<T> target) {
+		public void AddRange(IEnumerable<T> source) {
 			int startIndex = History.Count;
-			History.AddRange(target);
+			History.AddRange(source);
 			int currentIndex = History.Count;
 			for(int i = startIndex;i < currentIndex;i++){
 				IDs.Add(new IdToIndex(ExtractID(History[i]), i));
@@ -236,7 +233,7 @@ namespace Dorrilin.Historica {
 			}
 			// Entries still at 0 are left alone instead of being shifted negative. This covers
 			// both the frames just cleared and frames never written.
-			for (; t < 72000; t++) {
+			for (; t < Index.Length; t++) {
 				if (Index[t] > 0) {
 					Index[t] -= deleteCount;
 				}

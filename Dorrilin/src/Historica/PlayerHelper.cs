@@ -138,15 +138,15 @@ namespace Dorrilin.Historica
         {
             if (!IsGhost)
                 return false;
-            Player refp;
-            if (!GameHelper.QueryGhostTargetInfo(out refp, ref _player))
+            Player target;
+            if (!GameHelper.QueryGhostTargetInfo(out target, ref _player))
                 return false;
-            Age = refp.Age;
-            Position = refp.Position;
-            LifeChange = refp.LifeChange;
-            Invincible = refp.Invincible;
-            ShotDir = refp.ShotDir;
-            ShieldMode = refp.ShieldMode;
+            Age = target.Age;
+            Position = target.Position;
+            LifeChange = target.LifeChange;
+            Invincible = target.Invincible;
+            ShotDir = target.ShotDir;
+            ShieldMode = target.ShieldMode;
             return true;
         }
 		protected bool InScreen()

@@ -41,7 +41,7 @@ namespace Dorrilin.Historica
             // Only the calling assembly is scanned, so helper classes have to live in the same
             // assembly as the first code that touches this class.
             Assembly assem = Assembly.GetCallingAssembly();
-            List<Type> alConst = new List<Type>();
+            List<Type> helperTypes = new List<Type>();
             foreach (Type t in assem.GetTypes())
             {
                 if (t.Namespace == "Dorrilin.Historica.PlayerShots")
@@ -50,14 +50,14 @@ namespace Dorrilin.Historica
                     // types.
                     if (!t.IsNested)
                     {
-                        alConst.Add(t);
+                        helperTypes.Add(t);
                     }
                 }
             }
-            PlayerShotHelpers = new PlayerShotHelper[alConst.Count];
-            PlayerShotInfoMapper = new PlayerShotInfoAttribute[alConst.Count];
-            PlayerShotShapes = new Shape[alConst.Count];
-            foreach (Type t in alConst)
+            PlayerShotHelpers = new PlayerShotHelper[helperTypes.Count];
+            PlayerShotInfoMapper = new PlayerShotInfoAttribute[helperTypes.Count];
+            PlayerShotShapes = new Shape[helperTypes.Count];
+            foreach (Type t in helperTypes)
             {
                 PlayerShotInfoAttribute attr = PlayerShotInfoAttribute.GetAttribute(t);
                 PlayerShotHelpers[(int)attr.Type] = t.GetConstructor(Type.EmptyTypes).Invoke(Type.EmptyTypes) as PlayerShotHelper;

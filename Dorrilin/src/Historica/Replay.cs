@@ -96,9 +96,9 @@ namespace Dorrilin
             /// This only appends to the recording buffer. ReadFrame reads KeyInput, which changes
             /// only on Save or Load.
             /// </summary>
-            public void WriteFrame(byte writeFrame)
+            public void WriteFrame(byte input)
             {
-                keyInputInternal.Add(writeFrame);
+                keyInputInternal.Add(input);
             }
 
             public byte ReadFrame()
@@ -306,28 +306,28 @@ namespace Dorrilin
 
                 // For a new stage, the other two levels keep score 0, ratio 0 and the default
                 // ClearState value.
-                Score arg = new Score();
-                arg.name = name;
+                Score newScore = new Score();
+                newScore.name = name;
                 switch (level)
                 {
                     case 0:
-                        arg.Basic.score = value;
-                        arg.Basic.ratio = ratio;
-                        arg.Basic.state = valueState;
+                        newScore.Basic.score = value;
+                        newScore.Basic.ratio = ratio;
+                        newScore.Basic.state = valueState;
                         break;
                     case 1:
                     default:
-                        arg.Senior.score = value;
-                        arg.Senior.ratio = ratio;
-                        arg.Senior.state = valueState;
+                        newScore.Senior.score = value;
+                        newScore.Senior.ratio = ratio;
+                        newScore.Senior.state = valueState;
                         break;
                     case 2:
-                        arg.Advanced.score = value;
-                        arg.Advanced.ratio = ratio;
-                        arg.Advanced.state = valueState;
+                        newScore.Advanced.score = value;
+                        newScore.Advanced.ratio = ratio;
+                        newScore.Advanced.state = valueState;
                         break;
                 }
-                StageScore.Add(arg);
+                StageScore.Add(newScore);
             }
 
             /// <summary>

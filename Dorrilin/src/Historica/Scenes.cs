@@ -6,7 +6,7 @@ namespace Dorrilin.Historica
 {
     public static class GameHelper
     {
-        private static int _score = 0;
+        private static int _maxScore = 0;
         private static Stage _stage;
 
         public static void SetStage(Stage stage)
@@ -15,7 +15,7 @@ namespace Dorrilin.Historica
             // it afterwards. If null is set twice, the second call keeps the score saved by the
             // first.
             if (stage == null && _stage != null)
-                _score = _stage.GetMaxScore();
+                _maxScore = _stage.GetMaxScore();
             _stage = stage;
         }
 
@@ -33,8 +33,7 @@ namespace Dorrilin.Historica
 
         private static int _replayStage = 0;
         /// <summary>
-        /// _replayStage is never changed in this file, so the name stays "replay0.dat" unless
-        /// something else assigns it.
+        /// _replayStage is never changed, so the name is always "replay0.dat".
         /// </summary>
         public static string GetNextReplayFile()
         {
@@ -374,7 +373,7 @@ namespace Dorrilin.Historica
             if(_stage != null)
                 return _stage.GetMaxScore();
             else
-                return _score;
+                return _maxScore;
         }
 
         public static bool PlayerDamage()
@@ -506,7 +505,7 @@ namespace Dorrilin.Historica
         /// passes, then return true. Already late: return true at once. Returns false when three
         /// passes end without reaching the deadline, so the caller must call again.
         /// </summary>
-        protected bool TryWaitForNextTimming(double lastTime, out double nextLastTime)
+        protected bool TryWaitForNextTiming(double lastTime, out double nextLastTime)
         {
             nextLastTime = lastTime;
             for (int i = 0; i < 3; i++)

@@ -189,7 +189,7 @@ namespace Dorrilin.Historica
 
             while (reason == null && this.Engine.DoEvents())
             {
-                if (!TryWaitForNextTimming(elapsedTime, out elapsedTime) || !Engine.CanRender)
+                if (!TryWaitForNextTiming(elapsedTime, out elapsedTime) || !Engine.CanRender)
                     continue;
                 // ウィンドウがアクティブでなかったら実行しない
                 if (Engine.Form.Focused == false)

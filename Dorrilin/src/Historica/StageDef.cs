@@ -74,11 +74,11 @@ namespace Dorrilin.Historica
                 maxScore = 0;
                 // One Enemy is reused for every pattern; CallbackConstruct runs each type's
                 // Construct so its Score and IsUnbreakable can be read.
-                Enemy edm = new Enemy();
+                Enemy enemy = new Enemy();
                 foreach (ConstructedPattern cp in Constructed)
                 {
-                    edm.Type = cp.type;
-                    EnemyDispatcher.CallbackConstruct(ref edm);
+                    enemy.Type = cp.type;
+                    EnemyDispatcher.CallbackConstruct(ref enemy);
                     // Unbreakable enemies cannot be destroyed, so their score is never added.
                     if (!EnemyDispatcher.EnemyHelpers[cp.type].IsUnbreakable)
                         maxScore += EnemyDispatcher.EnemyHelpers[cp.type].Score;

@@ -49,9 +49,9 @@ namespace Dorrilin.Historica
 
             while (this.Engine.DoEvents())
             {
-                // TryWaitForNextTimming decides whether the next frame is due; the whole frame
+                // TryWaitForNextTiming decides whether the next frame is due; the whole frame
                 // body is skipped until it is.
-                if (TryWaitForNextTimming(elapsedTime, out elapsedTime))
+                if (TryWaitForNextTiming(elapsedTime, out elapsedTime))
                 {
                     if (Engine.CanRender)
                     {

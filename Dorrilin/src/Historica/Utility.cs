@@ -101,34 +101,34 @@ namespace Dorrilin.Historica
             return val;
         }
 
-        public static bool IsInRange<T>(T a, T b, T c)
+        public static bool IsInRange<T>(T min, T val, T max)
             where T : System.IComparable<T>
         {
-            return Comparer<T>.Default.Compare(a, b) <= 0 && Comparer<T>.Default.Compare(b, c) <= 0;
+            return Comparer<T>.Default.Compare(min, val) <= 0 && Comparer<T>.Default.Compare(val, max) <= 0;
         }
 
         /// <summary>
         /// 弧に変換する
         /// </summary>
-        /// <param name="rad"></param>
-        /// <param name="vec"></param>
+        /// <param name="direction"></param>
+        /// <param name="length"></param>
         /// <returns></returns>
-        public static Vector2 RectVector(float rad, float vec)
+        public static Vector2 RectVector(float direction, float length)
         {
             // Angles are in half-turns. 0 points along +Y and 0.5 along +X, matching GetDirection.
-            return new Vector2((float)Math.Sin(rad * Math.PI) * vec, (float)Math.Cos(rad * Math.PI) * vec);
+            return new Vector2((float)Math.Sin(direction * Math.PI) * length, (float)Math.Cos(direction * Math.PI) * length);
         }
 
         /// <summary>
         /// 弧に変換するの原型
         /// </summary>
-        /// <param name="rad"></param>
-        /// <param name="vec"></param>
+        /// <param name="direction"></param>
+        /// <param name="length"></param>
         /// <returns></returns>
-        public static void RectVectorOut(float rad, float vec, ref Vector2 output)
+        public static void RectVectorOut(float direction, float length, ref Vector2 output)
         {
-            output.X = (float)Math.Sin(rad * Math.PI) * vec;
-            output.Y = (float)Math.Cos(rad * Math.PI) * vec;
+            output.X = (float)Math.Sin(direction * Math.PI) * length;
+            output.Y = (float)Math.Cos(direction * Math.PI) * length;
         }
 
         public static float GetDirection(Vector2 from, Vector2 to)
@@ -202,10 +202,10 @@ namespace Dorrilin.Historica
         /// <returns></returns>
         public static Vector2 RotateVector(Vector2 vec, Vector2 center, float rot)
         {
-            Vector2 substract = vec - center;
+            Vector2 offset = vec - center;
             vec = new Vector2(
-                center.X + substract.X * (float)Math.Cos(rot * Math.PI) + substract.Y * (float)Math.Sin(rot * Math.PI),
-                center.Y + substract.Y * (float)Math.Cos(rot * Math.PI) - substract.X * (float)Math.Sin(rot * Math.PI));
+                center.X + offset.X * (float)Math.Cos(rot * Math.PI) + offset.Y * (float)Math.Sin(rot * Math.PI),
+                center.Y + offset.Y * (float)Math.Cos(rot * Math.PI) - offset.X * (float)Math.Sin(rot * Math.PI));
             return vec;
         }
     }

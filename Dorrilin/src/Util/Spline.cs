@@ -157,13 +157,13 @@ namespace Dorrilin.Util
         /// Edge keys mark segment boundaries with fixed derivatives; path keys between two edges
         /// are extra points whose slopes are solved for.
         /// </summary>
-        public Spline(Dictionary<float, EdgeInfo<T>> edges, Dictionary<float, T> pathes = null)
+        public Spline(Dictionary<float, EdgeInfo<T>> edges, Dictionary<float, T> paths = null)
         {
-            if (pathes == null) pathes = new Dictionary<float, T>();
+            if (paths == null) paths = new Dictionary<float, T>();
             this.segments = new Dictionary<float, Segment<T>>();
             // Relies on dictionary enumeration order matching ascending keys; callers must insert
             // keys in increasing order.
-            Dictionary<float, T>.Enumerator pe = pathes.GetEnumerator();
+            Dictionary<float, T>.Enumerator pe = paths.GetEnumerator();
             bool pathLeft = pe.MoveNext();
             Dictionary<float, EdgeInfo<T>>.Enumerator ee = edges.GetEnumerator();
 

@@ -75,14 +75,14 @@ namespace Dorrilin.Historica.BackGrounds
 			Vertex dv = new Vertex();
 			dv.Color = TextParam.Get<ColorValue>( "背景.線の色" );
 			// ステージの表示オフセットを取得
-			float Offset = GameHelper.GetStage().DisplayOffset;
+			float offset = GameHelper.GetStage().DisplayOffset;
 
 			#region 球を描画
 			for ( int i = 0; i < balls.Count; i++ )
 			{
-				// Ball Y is start Y + speed × Progress + Offset; for example, speed 2.5 after 200
+				// Ball Y is start Y + speed × Progress + offset; for example, speed 2.5 after 200
 				// updates sits 500 further along Y than its start.
-				ballShape.Draw( layer, balls[i].startPosition + new Vector2( 0, balls[i].speed * this.Progress + Offset ),
+				ballShape.Draw( layer, balls[i].startPosition + new Vector2( 0, balls[i].speed * this.Progress + offset ),
 						new Vector2( balls[i].radius, balls[i].radius ), 0f,
 						TextParam.Get<ColorValue>( "背景.線の色" ), TextParam.Get<ColorValue>( "背景.塗り色" ) );
 			}
@@ -92,13 +92,12 @@ namespace Dorrilin.Historica.BackGrounds
 			#region 線を描画
 			// One band per step plus a final FINISH band; total 3 gives STEP 1, STEP 2, STEP 3,
 			// FINISH.
-			float temp = TextParam.Get<float>( "自機.開始Y位置" ) + Offset;
-			// Half the band height; each band spans temp ± div.
-			float div = TextParam.Get<float>( "背景.ステップ描画幅" ) / 2;
-			ColorValue playScreen = TextParam.Get<ColorValue>( "背景.線の色" );
+			float bandY = TextParam.Get<float>( "自機.開始Y位置" ) + offset;
+			// Half the band height; each band spans bandY ± halfBandHeight.
+			float halfBandHeight = TextParam.Get<float>( "背景.ステップ描画幅" ) / 2;
 			// Fill width grows with Phase, so Phase 0.5 fills 600 wide, while the border lines
 			// always run the full 1200.
-			float right = (float) (1200d * GameHelper.GetStage().Phase);
+			float right = (float) (GameHelper.ScreenSize.X * GameHelper.GetStage().Phase);
 			#region ステージごとにちょっと長さを変えて線をひく
 			for ( int i = 0; i < GameHelper.GetStage().Data.Step.total + 1; ++i )
 			{
@@ -107,17 +106,17 @@ namespace Dorrilin.Historica.BackGrounds
 
 				// Two triangles cover the band: top-left, top-right, bottom-right, then
 				// bottom-right, bottom-left, top-left.
-				dv.Position = new Vector2( 0, temp - div );
+				dv.Position = new Vector2( 0, bandY - halfBandHeight );
 				layer.Triangles.Add( dv );
-				dv.Position = new Vector2( right, temp - div );
+				dv.Position = new Vector2( right, bandY - halfBandHeight );
 				layer.Triangles.Add( dv );
-				dv.Position = new Vector2( right, temp + div );
+				dv.Position = new Vector2( right, bandY + halfBandHeight );
 				layer.Triangles.Add( dv );
-				dv.Position = new Vector2( right, temp + div );
+				dv.Position = new Vector2( right, bandY + halfBandHeight );
 				layer.Triangles.Add( dv );
-				dv.Position = new Vector2( 0, temp + div );
+				dv.Position = new Vector2( 0, bandY + halfBandHeight );
 				layer.Triangles.Add( dv );
-				dv.Position = new Vector2( 0, temp - div );
+				dv.Position = new Vector2( 0, bandY - halfBandHeight );
 				layer.Triangles.Add( dv );
 				#endregion
 
@@ -129,22 +128,22 @@ namespace Dorrilin.Historica.BackGrounds
 					// ちなみに これ bboxで文字を描画してるんです
 					dv.Color.Red = 0.5f;
 					dv.Color.Green = 0.5f;
-					drawHelper.DrawString( new DrawStringInfo( new System.Drawing.RectangleF( 500, temp - div - 20, 200, 50 ), "FINISH", dv.Color, DrawStringInfo.SizeType.BoundBox ), layer );
+					drawHelper.DrawString( new DrawStringInfo( new System.Drawing.RectangleF( 500, bandY - halfBandHeight - 20, 200, 50 ), "FINISH", dv.Color, DrawStringInfo.SizeType.BoundBox ), layer );
 				}
 				else
 				{
 					// 最後じゃない場合
 					string lineTxt = String.Format( "STEP {0}", i + 1 );
-					drawHelper.DrawString( new DrawStringInfo( new System.Drawing.RectangleF( 0, temp - div - 20, 20, 20 ), lineTxt, dv.Color ), layer );
+					drawHelper.DrawString( new DrawStringInfo( new System.Drawing.RectangleF( 0, bandY - halfBandHeight - 20, 20, 20 ), lineTxt, dv.Color ), layer );
 				}
 				#endregion
 
 				// 横線
-				drawHelper.DrawLine( layer, new Vector2( 0, temp + div ), new Vector2( 1200f, temp + div ), dv.Color );
-				drawHelper.DrawLine( layer, new Vector2( 0, temp - div ), new Vector2( 1200f, temp - div ), dv.Color );
+				drawHelper.DrawLine( layer, new Vector2( 0, bandY + halfBandHeight ), new Vector2( GameHelper.ScreenSize.X, bandY + halfBandHeight ), dv.Color );
+				drawHelper.DrawLine( layer, new Vector2( 0, bandY - halfBandHeight ), new Vector2( GameHelper.ScreenSize.X, bandY - halfBandHeight ), dv.Color );
 
-				// 下にスクロールするために、tempを減少
-				temp -= TextParam.Get<float>( "自機.周回ごとのY移動距離" );
+				// 下にスクロールするために、bandYを減少
+				bandY -= TextParam.Get<float>( "自機.周回ごとのY移動距離" );
 			}
 			#endregion
 			#endregion

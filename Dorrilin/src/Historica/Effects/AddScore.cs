@@ -34,13 +34,13 @@ namespace Dorrilin.Historica.Effects
 
 		public override void Draw(ShapeRenderer sr)
 		{
-			Vector2 _pos = Position + new Vector2(0, GameHelper.GetStage().LoopCount * TextParam.Get<float>("自機.周回ごとのY移動距離"));
+			Vector2 pos = Position + new Vector2(0, GameHelper.GetStage().LoopCount * TextParam.Get<float>("自機.周回ごとのY移動距離"));
 
 			// Alpha stays at 0.5 until Age 50, then drops 0.05 per frame: 0.25 at Age 55 and 0 at
 			// Age 60.
-			float Alpha = 0.5f * (Age > 50 ? (1.0f - (Age - 50) * 0.1f) : 1.0f);
+			float alpha = 0.5f * (Age > 50 ? (1.0f - (Age - 50) * 0.1f) : 1.0f);
 
-			ColorValue _color = new ColorValue(1.0f, 1.0f, 1.0f, Alpha);
+			ColorValue color = new ColorValue(1.0f, 1.0f, 1.0f, alpha);
 
 			DrawHelper drawer = DrawHelper.Instance;
 
@@ -49,12 +49,12 @@ namespace Dorrilin.Historica.Effects
 			if (Ratio == 100)
 			{
 				drawer.DrawString(
-					new DrawStringInfo(new RectangleF(_pos.X - 54, _pos.Y - 21, 45, 45), string.Format("{0}", Value), _color), sr._layer);
+					new DrawStringInfo(new RectangleF(pos.X - 54, pos.Y - 21, 45, 45), string.Format("{0}", Value), color), sr._layer);
 			}
 			else {
 				// For example, Value 500 with Ratio 5 is shown as "500x0.5" in a smaller box.
 				drawer.DrawString(
-					new DrawStringInfo(new RectangleF(_pos.X - 18, _pos.Y - 7, 15, 15), string.Format("{0}x0.{1}", Value, Ratio), _color), sr._layer);
+					new DrawStringInfo(new RectangleF(pos.X - 18, pos.Y - 7, 15, 15), string.Format("{0}x0.{1}", Value, Ratio), color), sr._layer);
 			}
 		}
 	}

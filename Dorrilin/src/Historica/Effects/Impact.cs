@@ -32,11 +32,11 @@ namespace Dorrilin.Historica.Effects
             // Alpha falls from 0.8 linearly, e.g. Age 5 gives 0.4; the radius grows 7 per frame.
             float alpha = 0.8F * (10 - Age) / 10;
             // Shifted down by the per-loop Y distance times the stage loop count.
-            Microsoft.DirectX.Vector2 offset = Position + new Microsoft.DirectX.Vector2(0, GameHelper.GetStage().LoopCount * TextParam.Get<float>("自機.周回ごとのY移動距離"));
+            Microsoft.DirectX.Vector2 pos = Position + new Microsoft.DirectX.Vector2(0, GameHelper.GetStage().LoopCount * TextParam.Get<float>("自機.周回ごとのY移動距離"));
             Microsoft.DirectX.Direct3D.ColorValue col = IsGhost ? TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("敵弾.ゴースト線の色") : TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("敵弾.線の色");
             col.Alpha *= alpha;
             DrawHelper dh = DrawHelper.Instance;
-            dh.DrawRegularPolygon(new DrawRegularPolygonInfo(offset, Age * 7, 20, 0, col), sr._layer);
+            dh.DrawRegularPolygon(new DrawRegularPolygonInfo(pos, Age * 7, 20, 0, col), sr._layer);
         }
 
 

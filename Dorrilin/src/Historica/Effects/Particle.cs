@@ -23,11 +23,11 @@ namespace Dorrilin.Historica.Effects {
 			float alpha = 0.7f * (10 - Age) / 10;
 			// Drawing is shifted down by the loop count times the per-loop Y distance.
 			Vector2 pos = Position + new Vector2(0, GameHelper.GetStage().LoopCount * TextParam.Get<float>("自機.周回ごとのY移動距離"));
-			ColorValue _lineColor = IsGhost ? TextParam.Get<ColorValue>("自機弾.ゴースト線の色") : TextParam.Get<ColorValue>("自機弾.線の色");
-			_lineColor.Alpha *= alpha;
+			ColorValue lineColor = IsGhost ? TextParam.Get<ColorValue>("自機弾.ゴースト線の色") : TextParam.Get<ColorValue>("自機弾.線の色");
+			lineColor.Alpha *= alpha;
 
 			DrawHelper dh = DrawHelper.Instance;
-			dh.DrawLine(sr._layer, pos, pos - Velocity, _lineColor);
+			dh.DrawLine(sr._layer, pos, pos - Velocity, lineColor);
 		}
 	}
 }

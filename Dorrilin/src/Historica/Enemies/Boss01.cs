@@ -103,11 +103,11 @@ namespace Dorrilin.Historica.Enemies
 							
 							for (int i = 0; i < 5; ++i)
 							{
-								double rand = GameHelper.rand.NextDouble() * Math.PI * 2;	// 0 ～ 2PI
+								double angle = GameHelper.rand.NextDouble() * Math.PI * 2;	// 0 ～ 2PI
 								// The spawn radius is up to 100 units until ModeTime reaches 600
 								// frames, then grows linearly; at ModeTime 1200 it is up to 200.
-								double randpos = GameHelper.rand.NextDouble() * 100.0 * Math.Max(1.0, ModeTime / 60.0 / 10.0);
-								Vector2 pos = Position + new Vector2((float)(randpos * Math.Cos(rand)), (float)(randpos * Math.Sin(rand)));
+								double distance = GameHelper.rand.NextDouble() * 100.0 * Math.Max(1.0, ModeTime / 60.0 / 10.0);
+								Vector2 pos = Position + new Vector2((float)(distance * Math.Cos(angle)), (float)(distance * Math.Sin(angle)));
 								GameHelper.AddNewEnemyShot(EnemyShotType.Shot2, pos, ShotDir, speed, 100, UniqueID);
 							}
                         }
@@ -133,8 +133,8 @@ namespace Dorrilin.Historica.Enemies
 							}
 							for (int i = 0; i < 30; ++i)
 							{
-								// 30 shots spaced 2/30 apart span 2.0 in direction units, which
-								// the base class appears to treat as a full circle.
+								// 30 shots spaced 2/30 apart span 2.0 in direction units, a full
+								// circle, as directions are in half-turns.
 								GameHelper.AddNewEnemyShot(EnemyShotType.Shot3, Position, ShotDir + i * (2.0f / 30.0f) + offset, 5.0f, 100, UniqueID);
 							}
 							ShotCounter++;

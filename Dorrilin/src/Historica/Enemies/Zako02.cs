@@ -8,7 +8,7 @@ namespace Dorrilin.Historica.Enemies
     [EnemyInfo(EnemyType.Zako02, "Enemy02.xml")]
     public unsafe sealed class Zako02 : EnemyHelper
     {
-        public int ShotCounter
+        public int ShotPhase
         {
             get
             {
@@ -26,7 +26,7 @@ namespace Dorrilin.Historica.Enemies
             _score = _maxlife = Life;
             // The phase is drawn once from 30 to 49, so shots come at frames where Age % 60 equals
             // it, e.g. 30, 90, 150 for phase 30.
-            ShotCounter = GameHelper.rand.Next(30, 50);
+            ShotPhase = GameHelper.rand.Next(30, 50);
             _gaugeSize = 110F;
         }
 
@@ -52,12 +52,12 @@ namespace Dorrilin.Historica.Enemies
             {
                 return;
             }
-            int Cycle = 60;
-            float Speed = 3F;
-            if (Age % Cycle == ShotCounter)
+            int cycle = 60;
+            float speed = 3F;
+            if (Age % cycle == ShotPhase)
             {
                 // Aims at the player's position at the moment of firing; the shot does not home.
-                GameHelper.AddNewEnemyShot(EnemyShotType.Shot5, Position, Util.GetDirection(Position, GameHelper.GetPlayer().Position), Speed, 50, UniqueID);
+                GameHelper.AddNewEnemyShot(EnemyShotType.Shot5, Position, Util.GetDirection(Position, GameHelper.GetPlayer().Position), speed, 50, UniqueID);
                 Dorrilin.audio.AudioController.PlaySE("敵02.ショット", 100F);
             }
         }

@@ -38,14 +38,14 @@ namespace Dorrilin.Historica.Enemies
 			// An enemy with no life left skips firing and sound.
 			if (Life <= 0) { return; }
 
-			float Speed = 5;
+			float speed = 5;
 			
 			// Fires on ages 1, 6, 11 and so on, sending two Shot3 at directions 0.5 and 1.5 with
 			// speed 5.
 			if (Age % 5 == 1)
 			{
-				GameHelper.AddNewEnemyShot(EnemyShotType.Shot3, Position, 0.5f, Speed, 30, UniqueID);
-				GameHelper.AddNewEnemyShot(EnemyShotType.Shot3, Position, 1.5f, Speed, 30, UniqueID);
+				GameHelper.AddNewEnemyShot(EnemyShotType.Shot3, Position, 0.5f, speed, 30, UniqueID);
+				GameHelper.AddNewEnemyShot(EnemyShotType.Shot3, Position, 1.5f, speed, 30, UniqueID);
 				audio.AudioController.PlaySE("敵03.ショット", 100);
 			}
 		}

@@ -31,11 +31,11 @@ namespace Dorrilin.Historica.EnemyShots
 
 		public override void SetCollision()
 		{
-			float h = 15;
-			float w = 25;
+			float width = 15;
+			float height = 25;
 			// The first argument after Position is width, so this box is 15 wide and 25 tall
 			// before rotation.
-			AddCollision(Position, h, w, -Direction * 3.14f);
+			AddCollision(Position, width, height, -Direction * 3.14f);
 		}
 	}
 }

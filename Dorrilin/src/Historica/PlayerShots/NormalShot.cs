@@ -56,12 +56,12 @@ namespace Dorrilin.Historica.PlayerShots {
 
 		public override void Draw(ShapeRenderer sr) {
 			Vector2 pos = Position + new Vector2(0f, GameHelper.GetStage().DisplayOffset);
-			Microsoft.DirectX.Direct3D.ColorValue _lineColor = IsFromGhost ? TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.ゴースト線の色") : TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.線の色");
-			Microsoft.DirectX.Direct3D.ColorValue _fillColor = IsFromGhost ? TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.ゴースト塗り色") : TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.塗り色");
+			Microsoft.DirectX.Direct3D.ColorValue lineColor = IsFromGhost ? TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.ゴースト線の色") : TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.線の色");
+			Microsoft.DirectX.Direct3D.ColorValue fillColor = IsFromGhost ? TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.ゴースト塗り色") : TextParam.Get<Microsoft.DirectX.Direct3D.ColorValue>("自機弾.塗り色");
 
 
 			// For example, a Direction of 0.5 gives a rotation of (1.5 - 0.5) * 3.14 = 3.14.
-			sr.Draw(pos, TextParam.Get<float>("自機弾.ショット.大きさ"),(1.5f - Direction) * 3.14f, _lineColor, _fillColor);
+			sr.Draw(pos, TextParam.Get<float>("自機弾.ショット.大きさ"),(1.5f - Direction) * 3.14f, lineColor, fillColor);
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace Dorrilin.Historica.Players
         public void AddNormalShot(float direction)
         {
             ushort power = (ushort)TextParam.Get<int>("自機弾.ショット.攻撃力");
-            float velocity = TextParam.Get<float>("自機弾.ショット.速度");
+            float speed = TextParam.Get<float>("自機弾.ショット.速度");
 
             // Turns the spread angle into a shot count: each 0.125 of ShotDir adds one shot, with
             // 0.1245 rounding near-multiples up. ShotDir 0 gives 1 shot, 0.25 gives 3.
@@ -24,13 +24,13 @@ namespace Dorrilin.Historica.Players
             // Damage and speed are shared out so a wider spread is not stronger. With 4 shots,
             // power 100 becomes 25 each and speed is divided by 2.
             power = (ushort)(power / numShots);
-            velocity = (float)(velocity / Math.Sqrt(numShots));
+            speed = (float)(speed / Math.Sqrt(numShots));
 
             if (numShots == 1)
                 GameHelper.AddNewPlayerShot(
                     PlayerShotType.NormalShot,
-                    Position + Util.RectVector(1.0f, velocity / 2),
-                    Util.RectVector(1.0f, velocity),
+                    Position + Util.RectVector(1.0f, speed / 2),
+                    Util.RectVector(1.0f, speed),
                     power, UniqueID);
             else
             {
@@ -42,8 +42,8 @@ namespace Dorrilin.Historica.Players
                     float dir = ShotDir * (1.0f - 2.0f * i / (numShots - 1));
                     GameHelper.AddNewPlayerShot(
                         PlayerShotType.NormalShot,
-                        Position + Util.RectVector(1.0f + dir, velocity / 2),
-                        Util.RectVector(1.0f + dir, velocity),
+                        Position + Util.RectVector(1.0f + dir, speed / 2),
+                        Util.RectVector(1.0f + dir, speed),
                         power, UniqueID);
                 }
             }
@@ -53,11 +53,11 @@ namespace Dorrilin.Historica.Players
         {
             ushort power = (ushort)TextParam.Get<int>("自機弾.バリア.攻撃力");
             // Per-frame angle step, scaled by ShieldRotation (1 or -1) to pick the turn direction.
-            float velocity = 2.0f / TextParam.Get<int>("自機弾.バリア.回転時間") * ShieldRotation;
+            float rotationStep = 2.0f / TextParam.Get<int>("自機弾.バリア.回転時間") * ShieldRotation;
             PlayerShotType type = PlayerShotType.Barrier;
                 // The barrier is passed its start direction in Velocity.X and its angle step in
                 // Velocity.Y; Barrier.Construct reads Velocity.X as its Rotation.
-                GameHelper.AddNewPlayerShot(type, Position, new Vector2(direction, velocity), power, UniqueID);
+                GameHelper.AddNewPlayerShot(type, Position, new Vector2(direction, rotationStep), power, UniqueID);
         }
 
 
@@ -67,7 +67,7 @@ namespace Dorrilin.Historica.Players
 			{
 				if (Life > 0)
 				{
-					float velocity = TextParam.Get<float>("自機.通常速度");
+					float speed = TextParam.Get<float>("自機.通常速度");
 
 					// Key state is coded 3 to 5 around a neutral 4 (left minus one, right plus
 					// one), which indexes dmap. Holding both keys cancels out to 4 and no
@@ -79,17 +79,17 @@ namespace Dorrilin.Historica.Players
 							1.25f, 1.00f, 0.75f, 1.50f, 0.00f, 0.50f, 1.75f, 0.00f, 0.25f
 						};
 					if (dir != 4)
-						Position += Util.RectVector(dmap[dir], velocity);
+						Position += Util.RectVector(dmap[dir], speed);
 
 					if (GameHelper.GetKeyState(GameActions.Left)) ShieldRotation = -1;
 					if (GameHelper.GetKeyState(GameActions.Right)) ShieldRotation = 1;
 
 					if (!InReverse)
 					{
-						int i = TextParam.Get<int>("自機弾.ショット.間隔");
+						int interval = TextParam.Get<int>("自機弾.ショット.間隔");
 						// Fires on frames where Age modulo the interval is 1; since Age starts at
 						// 1, the first shot is on the very first frame held.
-						if (GameHelper.GetKeyState(GameActions.Shot) && Age % i == 1)
+						if (GameHelper.GetKeyState(GameActions.Shot) && Age % interval == 1)
 						{
                             AddNormalShot(0.0f);
                             AudioController.PlaySE("自機ショット",100f);

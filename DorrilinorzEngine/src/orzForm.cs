@@ -63,7 +63,7 @@ namespace Dorrilin.orzEngine
 
     protected override void WndProc(ref Message m)
     {
-      switch ((int)m.Msg)
+      switch (m.Msg)
       {
         case 274: /* WM_SYSCOMMAND */
           // Windows uses the low four bits internally, so only the rest identifies the command.

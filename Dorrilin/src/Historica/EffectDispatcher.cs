@@ -41,7 +41,6 @@ namespace Dorrilin.Historica
             _stage = stage;
             for (int i = 0; i < EffectHelpers.Length; i++)
                 EffectHelpers[i]._stage = stage;
-            return;
         }
         /// <summary>
         /// Array sizing by class count requires EffectType values dense from zero, one class each.

@@ -242,7 +242,7 @@ namespace Dorrilin.Historica
 
 				GameHelper.AddScore(_score, ratio);
 
-				Effects.AddScore e = new Dorrilin.Historica.Effects.AddScore();
+				Effects.AddScore e = new Effects.AddScore();
 				e.Position = pos;
 				e.Value = _score;
 				// Shown as a percentage, for example ratio 0.5 becomes 50.

@@ -64,8 +64,8 @@ namespace Dorrilin.Historica
 		{
 			switch (index)
 			{
-			case 0: UniqueID = (int)value; break; 
-			case 1: ParentID = (int)value; break; 
+			case 0: UniqueID = value; break; 
+			case 1: ParentID = value; break; 
 			case 2: Type = (EnemyShotType)value; break; 
 			default: throw new IndexOutOfRangeException();
 			}
@@ -75,8 +75,8 @@ namespace Dorrilin.Historica
 		{
 			switch (index)
 			{
-			case 0: return (int)UniqueID;
-			case 1: return (int)ParentID;
+			case 0: return UniqueID;
+			case 1: return ParentID;
 			case 2: return (int)Type;
 			default: throw new IndexOutOfRangeException();
 			}
@@ -166,20 +166,20 @@ namespace Dorrilin.Historica
             // Valid indices are 0 to 13; anything else throws IndexOutOfRangeException.
             switch (index)
             {
-            case 0: Float0 = (float)value; break; 
-            case 1: Float1 = (float)value; break; 
-            case 2: Float2 = (float)value; break; 
-            case 3: Float3 = (float)value; break; 
-            case 4: Float4 = (float)value; break; 
-            case 5: Float5 = (float)value; break; 
-            case 6: Float6 = (float)value; break; 
-            case 7: Float7 = (float)value; break; 
-            case 8: Float8 = (float)value; break; 
-            case 9: Float9 = (float)value; break; 
-            case 10: FloatA = (float)value; break; 
-            case 11: FloatB = (float)value; break; 
-            case 12: FloatC = (float)value; break; 
-            case 13: FloatD = (float)value; break; 
+            case 0: Float0 = value; break; 
+            case 1: Float1 = value; break; 
+            case 2: Float2 = value; break; 
+            case 3: Float3 = value; break; 
+            case 4: Float4 = value; break; 
+            case 5: Float5 = value; break; 
+            case 6: Float6 = value; break; 
+            case 7: Float7 = value; break; 
+            case 8: Float8 = value; break; 
+            case 9: Float9 = value; break; 
+            case 10: FloatA = value; break; 
+            case 11: FloatB = value; break; 
+            case 12: FloatC = value; break; 
+            case 13: FloatD = value; break; 
             default: throw new IndexOutOfRangeException();
             }
         }
@@ -188,20 +188,20 @@ namespace Dorrilin.Historica
         {
             switch (index)
             {
-            case 0: return (float)Float0;
-            case 1: return (float)Float1;
-            case 2: return (float)Float2;
-            case 3: return (float)Float3;
-            case 4: return (float)Float4;
-            case 5: return (float) Float5;
-            case 6: return (float)Float6;
-            case 7: return (float)Float7;
-            case 8: return (float)Float8;
-            case 9: return (float)Float9;
-            case 10: return (float)FloatA;
-            case 11: return (float)FloatB;
-            case 12: return (float)FloatC;
-            case 13: return (float)FloatD;
+            case 0: return Float0;
+            case 1: return Float1;
+            case 2: return Float2;
+            case 3: return Float3;
+            case 4: return Float4;
+            case 5: return Float5;
+            case 6: return Float6;
+            case 7: return Float7;
+            case 8: return Float8;
+            case 9: return Float9;
+            case 10: return FloatA;
+            case 11: return FloatB;
+            case 12: return FloatC;
+            case 13: return FloatD;
             default: throw new IndexOutOfRangeException();
             }
         }
@@ -213,20 +213,20 @@ namespace Dorrilin.Historica
         {
             switch (index)
             {
-            case 0: Int0 = (int)value; break; 
-            case 1: Int1 = (int)value; break; 
-            case 2: Int2 = (int)value; break; 
-            case 3: Int3 = (int)value; break; 
-            case 4: Int4 = (int)value; break; 
-            case 5: Int5 = (int)value; break; 
-            case 6: Int6 = (int)value; break; 
-            case 7: Int7 = (int)value; break; 
-            case 8: Int8 = (int)value; break; 
-            case 9: Int9 = (int)value; break; 
-            case 10: IntA = (int)value; break; 
-            case 11: IntB = (int)value; break; 
-            case 12: IntC = (int)value; break; 
-            case 13: IntD = (int)value; break; 
+            case 0: Int0 = value; break; 
+            case 1: Int1 = value; break; 
+            case 2: Int2 = value; break; 
+            case 3: Int3 = value; break; 
+            case 4: Int4 = value; break; 
+            case 5: Int5 = value; break; 
+            case 6: Int6 = value; break; 
+            case 7: Int7 = value; break; 
+            case 8: Int8 = value; break; 
+            case 9: Int9 = value; break; 
+            case 10: IntA = value; break; 
+            case 11: IntB = value; break; 
+            case 12: IntC = value; break; 
+            case 13: IntD = value; break; 
             default: throw new IndexOutOfRangeException();
             }
         }
@@ -235,20 +235,20 @@ namespace Dorrilin.Historica
         {
             switch (index)
             {
-            case 0: return (int)Int0;
-            case 1: return (int)Int1;
-            case 2: return (int)Int2;
-            case 3: return (int)Int3;
-            case 4: return (int)Int4;
-            case 5: return (int) Int5;
-            case 6: return (int)Int6;
-            case 7: return (int)Int7;
-            case 8: return (int)Int8;
-            case 9: return (int)Int9;
-            case 10: return (int)IntA;
-            case 11: return (int)IntB;
-            case 12: return (int)IntC;
-            case 13: return (int)IntD;
+            case 0: return Int0;
+            case 1: return Int1;
+            case 2: return Int2;
+            case 3: return Int3;
+            case 4: return Int4;
+            case 5: return Int5;
+            case 6: return Int6;
+            case 7: return Int7;
+            case 8: return Int8;
+            case 9: return Int9;
+            case 10: return IntA;
+            case 11: return IntB;
+            case 12: return IntC;
+            case 13: return IntD;
             default: throw new IndexOutOfRangeException();
             }
         }

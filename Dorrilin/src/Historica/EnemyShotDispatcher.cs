@@ -39,7 +39,6 @@ namespace Dorrilin.Historica
             _stage = stage;
             for (int i = 0; i < EnemyShotHelpers.Length; i++)
                 EnemyShotHelpers[i]._stage = stage;
-            return;
         }
         /// <summary>
         /// Arrays are sized by the count of types found, so EnemyShotType values must be dense from

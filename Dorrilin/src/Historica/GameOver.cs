@@ -101,7 +101,7 @@ namespace Dorrilin.Historica
 							info.Color.Alpha *= RatioChar;
 							info.String = "OutOfMemoryException";
 
-							pos = drawer.DrawString(info, layer);
+							drawer.DrawString(info, layer);
 
 							info.Type = DrawStringInfo.SizeType.BoundBox;
 							info.Geometry = new System.Drawing.RectangleF(200, 1200, 800, 50);
@@ -122,7 +122,7 @@ namespace Dorrilin.Historica
 
 					audio.AudioController.MainLoop();
 
-					bool lost = Engine.Present();
+					Engine.Present();
 
 					yield return this;
 				}

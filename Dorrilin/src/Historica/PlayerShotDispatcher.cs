@@ -30,7 +30,6 @@ namespace Dorrilin.Historica
             _stage = stage;
             for (int i = 0; i < PlayerShotHelpers.Length; i++)
                 PlayerShotHelpers[i]._stage = stage;
-            return;
         }
         /// <summary>
         /// The arrays are sized by the number of types found, so the PlayerShotType values must run

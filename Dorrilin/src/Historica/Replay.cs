@@ -52,8 +52,7 @@ namespace Dorrilin
                 {
                     using (FileStream fs = new FileStream(fileName, FileMode.Open))
                     {
-                        Replay replay = (Replay)xmlS.Deserialize(fs);
-                        return replay;
+                        return (Replay)xmlS.Deserialize(fs);
                     }
                 }
                 catch (Exception e)

@@ -162,7 +162,7 @@ namespace Dorrilin.Historica
                 // _triVertices is reused each frame; AddRange copies the elements into the layer
                 // list because Vertex is set up here as a struct array.
                 _triVertices[i].Color = tricolor;
-                _triVertices[i].Position = pointsWork[(int)triPoints[i]];
+                _triVertices[i].Position = pointsWork[triPoints[i]];
             }
             // オブジェクト作成依頼
             layer.Triangles.AddRange(_triVertices);
@@ -174,7 +174,7 @@ namespace Dorrilin.Historica
                 // and so on.
                 _lineVertices[i].Color = linecolor;
                 // 線分描画用頂点
-                _lineVertices[i].Position = pointsWork[(int)linePoints[i]];
+                _lineVertices[i].Position = pointsWork[linePoints[i]];
             }
             // オブジェクト作成依頼
             layer.Lines.AddRange(_lineVertices);
@@ -251,9 +251,9 @@ namespace Dorrilin.Historica
                 result[i] = new Debris();
                 // The three corners are placed in the same world coordinates that Draw would use
                 // for the given position, scale and rotation.
-                result[i].Position =  pointsWork[(int)triPoints[i * 3]];
-                result[i].Position2 = pointsWork[(int)triPoints[i * 3 + 1]];
-                result[i].Position3 = pointsWork[(int)triPoints[i * 3 + 2]];
+                result[i].Position =  pointsWork[triPoints[i * 3]];
+                result[i].Position2 = pointsWork[triPoints[i * 3 + 1]];
+                result[i].Position3 = pointsWork[triPoints[i * 3 + 2]];
             }
 
             return result;

@@ -35,10 +35,9 @@ namespace Dorrilin.Historica
 		/// <returns>値</returns>
 		public static T Get<T>( string paramName )
 		{
-			object obj = Instance[paramName];
 			// T must match the stored value's type exactly; a stored int read as float throws
 			// InvalidCastException.
-			return (T) obj;
+			return (T) Instance[paramName];
 		}
 		// パラメータを書き込む
 		public static bool Write()

@@ -228,14 +228,14 @@ namespace Dorrilin.Historica
 
                             text.Type = DrawStringInfo.SizeType.Scale;
                             text.Geometry = new System.Drawing.RectangleF(350, top + 50, 80, 80);
-                            int hi = HighScore.Instance.Get(Stages.Instance.Current.name, (int)i);
+                            int hi = HighScore.Instance.Get(Stages.Instance.Current.name, i);
                             // The score is right-aligned in seven places, with a zero shown for no
                             // score.
                             text.String = string.Format("{0,7:######0} pts.", hi);
                             text.Font = Font.GetFont("angular");
                             dh.DrawString(text, layer);
                             text.Geometry = new System.Drawing.RectangleF(870, top + 85, 35, 35);
-                            float ratio = HighScore.Instance.GetRatio(Stages.Instance.Current.name, (int)i);
+                            float ratio = HighScore.Instance.GetRatio(Stages.Instance.Current.name, i);
                             // P2 multiplies the ratio by 100: 0.8512 is shown as 85.12 %.
                             text.String = string.Format("( {0:P2} )", ratio);
                             dh.DrawString(text, layer);
@@ -305,7 +305,7 @@ namespace Dorrilin.Historica
                         AudioController.MainLoop();
 
                         // 描画終了
-                        bool ret = this.Engine.Present();
+                        this.Engine.Present();
                         // Yielding the scene itself keeps the title running for another frame.
                         yield return this;
                     }

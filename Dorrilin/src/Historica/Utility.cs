@@ -203,10 +203,9 @@ namespace Dorrilin.Historica
         public static Vector2 RotateVector(Vector2 vec, Vector2 center, float rot)
         {
             Vector2 offset = vec - center;
-            vec = new Vector2(
+            return new Vector2(
                 center.X + offset.X * (float)Math.Cos(rot * Math.PI) + offset.Y * (float)Math.Sin(rot * Math.PI),
                 center.Y + offset.Y * (float)Math.Cos(rot * Math.PI) - offset.X * (float)Math.Sin(rot * Math.PI));
-            return vec;
         }
     }
 
@@ -226,7 +225,7 @@ namespace Dorrilin.Historica
             _engine = engine;
             _shape = shape;
             _handle = shape.RegisterObject(_engine);
-            _layer = new Dorrilin.Historica.DrawLayer(_engine);
+            _layer = new DrawLayer(_engine);
         }
         public void Clear()
         {

@@ -263,8 +263,8 @@ namespace Dorrilin.Util
                 Number<T, C> p0 = segs[0].a0, p1 = segs[0].a1, n0 = segs[1].a0, n1 = segs[1].a1;
                 float h = keys[1] - keys[0];
                 segments[keys[0]] = new Segment<T>(segs[0].a0, segs[0].a1,
-                    (T)(3.0f * ((n0 - p0) / (h * h)) - (2.0f * p1 + n1) / h),
-                    (T)((n1 + p1) / (h * h) + 2.0f * ((p0 - n0) / (h * h * h))));
+                    3.0f * ((n0 - p0) / (h * h)) - (2.0f * p1 + n1) / h,
+                    (n1 + p1) / (h * h) + 2.0f * ((p0 - n0) / (h * h * h)));
                 return;
             }
             if (count >= 3) // e したの手順
@@ -296,16 +296,16 @@ namespace Dorrilin.Util
                 for (int i = 1; i < count - 1; i++)
                 {
                     Segment<T> seg = segs[i];
-                    seg.a1 = (T)(3.0f * (h_s[i - 1] / h_s[i] * new Number<T, C>(g_s[i]) + h_s[i] / h_s[i - 1] * new Number<T, C>(g_s[i - 1])));
+                    seg.a1 = 3.0f * (h_s[i - 1] / h_s[i] * new Number<T, C>(g_s[i]) + h_s[i] / h_s[i - 1] * new Number<T, C>(g_s[i - 1]));
                     segs[i] = seg;
                 }
                 // The known end slopes are moved to the right-hand side of the first and last
                 // inner equations.
                 Segment<T> sg = segs[1];
-                sg.a1 = (T)(sg.a1 - h_s[1] * new Number<T, C>(segs[0].a1));
+                sg.a1 = sg.a1 - h_s[1] * new Number<T, C>(segs[0].a1);
                 segs[1] = sg;
                 sg = segs[count - 2];
-                sg.a1 = (T)(sg.a1 - h_s[count - 3] * new Number<T, C>(segs[count - 1].a1));
+                sg.a1 = sg.a1 - h_s[count - 3] * new Number<T, C>(segs[count - 1].a1);
                 segs[count - 2] = sg;
 
                 // Forward elimination of the tridiagonal system, then back substitution below.
@@ -314,28 +314,28 @@ namespace Dorrilin.Util
                     float r = h_s[i + 2] / c_s[i];
                     c_s[i + 1] = c_s[i + 1] - r * h_s[i];
                     sg = segs[i + 2];
-                    sg.a1 = (T)(sg.a1 - r * new Number<T,C>(segs[i + 1].a1));
+                    sg.a1 = sg.a1 - r * new Number<T,C>(segs[i + 1].a1);
                     segs[i + 2] = sg;
                 }
 
                 sg = segs[count - 2];
-                sg.a1 = (T)(new Number<T, C>(sg.a1) / c_s[count - 3]);
+                sg.a1 = new Number<T, C>(sg.a1) / c_s[count - 3];
                 segs[count - 2] = sg;
 
                 for (int i = count - 3; i > 0; i--)
                 {
                     int j = i - 1;
                     sg = segs[j + 1];
-                    sg.a1 = (T)((new Number<T, C>(segs[j + 1].a1) - h_s[j] * new Number<T, C>(segs[j + 2].a1)) / c_s[j]);
+                    sg.a1 = (new Number<T, C>(segs[j + 1].a1) - h_s[j] * new Number<T, C>(segs[j + 2].a1)) / c_s[j];
                     segs[j + 1] = sg;
                 }
 
                 for (int i = 0; i < count - 1; i++)
                 {
-                    Number<T, C> p0 = new Number<T, C>(segs[i].a0), p1 = new Number<T, C>(segs[i].a1), n0 = new Number<T, C>(segs[i + 1].a0), n1 = new Number<T, C>(segs[i + 1].a1);
+                    Number<T, C> p0 = segs[i].a0, p1 = segs[i].a1, n0 = segs[i + 1].a0, n1 = segs[i + 1].a1;
                     sg = segs[i];
-                    sg.a2 = (T)(3.0f * ((n0 - p0) / (h_s[i] * h_s[i])) - (2.0f * p1 + n1) / h_s[i]);
-                    sg.a3 = (T)((n1 + p1) / (h_s[i] * h_s[i]) + 2.0f * ((p0 - n0) / (h_s[i] * h_s[i] * h_s[i])));
+                    sg.a2 = 3.0f * ((n0 - p0) / (h_s[i] * h_s[i])) - (2.0f * p1 + n1) / h_s[i];
+                    sg.a3 = (n1 + p1) / (h_s[i] * h_s[i]) + 2.0f * ((p0 - n0) / (h_s[i] * h_s[i] * h_s[i]));
                     segs[i] = sg;
                 }
                 // The last point only marks the end, so its cubic terms are zero.
@@ -369,19 +369,19 @@ namespace Dorrilin.Util
             itr = first;
             // Keys before the first point extrapolate along a straight line using the first slope.
             if (key <= first.Current.Key)
-                return (T)((key - first.Current.Key) * new Number<T, C>(first.Current.Value.a1) + first.Current.Value.a0);
+                return (key - first.Current.Key) * new Number<T, C>(first.Current.Value.a1) + first.Current.Value.a0;
             do
             {
                 if (!itr.MoveNext()) break;
                 if (key < itr.Current.Key)
                 {
                     float h = key - first.Current.Key;
-                    return (T)(new Number<T, C>(first.Current.Value.a0) + h * new Number<T, C>(first.Current.Value.a1) + h * h * new Number<T, C>(first.Current.Value.a2) + h * h * h * new Number<T, C>(first.Current.Value.a3));
+                    return new Number<T, C>(first.Current.Value.a0) + h * new Number<T, C>(first.Current.Value.a1) + h * h * new Number<T, C>(first.Current.Value.a2) + h * h * h * new Number<T, C>(first.Current.Value.a3);
                 }
             } while (first.MoveNext());
 
             // Keys past the last point extrapolate linearly from the last point.
-            return (T)((key - first.Current.Key) * new Number<T, C>(first.Current.Value.a1) + first.Current.Value.a0);
+            return (key - first.Current.Key) * new Number<T, C>(first.Current.Value.a1) + first.Current.Value.a0;
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Dorrilin.Util
                 if (key < itr.Current.Key)
                 {
                     float h = key - first.Current.Key;
-                    return (T)(new Number<T, C>(first.Current.Value.a1) + 2f * h * new Number<T, C>(first.Current.Value.a2) + 3f * h * h * new Number<T, C>(first.Current.Value.a3));
+                    return new Number<T, C>(first.Current.Value.a1) + 2f * h * new Number<T, C>(first.Current.Value.a2) + 3f * h * h * new Number<T, C>(first.Current.Value.a3);
                 }
             } while (first.MoveNext());
 

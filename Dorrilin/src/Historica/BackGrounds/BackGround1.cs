@@ -29,7 +29,7 @@ namespace Dorrilin.Historica.BackGrounds
 				startPosition =
 					new Vector2( GameHelper.randVisual.NextFloat( 0, 1200 ), GameHelper.randVisual.NextFloat( -4 * 400, 4 * 400 ) );
 				radius = GameHelper.randVisual.NextFloat( 30, 120 );
-				speed = GameHelper.randVisual.NextFloat( 1, 8 ); ;
+				speed = GameHelper.randVisual.NextFloat( 1, 8 );
 			}
 
 		}

@@ -38,7 +38,7 @@ namespace Dorrilin.Historica.Enemies
                 return;
             }
             // Fires when Age % 70 is 40, so at frames 40, 110, 180 and on.
-            if ((int)Age % 70 == 40)
+            if (Age % 70 == 40)
             {
                 // Four shots at directions 0, 0.5, 1.0 and 1.5 at speed 1.5.
                 for (int k = 0; k < 4; k++)

@@ -31,13 +31,11 @@ namespace Dorrilin.Historica.PlayerShots {
 				// Each of the 5 particles gets Direction plus a random 0.95 to 1.05, drawn from
 				// randVisual.
 				float dir = Direction + GameHelper.randVisual.NextFloat(0.95f, 1.05f);
-				float speed = Speed;
-				Vector2 pos = Position;
 				Particle e = new Particle();
 				// Particles start half a step behind the shot, then shift by 10 units in a random
 				// direction from 0 to 2.
-				e.Position = pos - Velocity * 0.5f + Util.RectVector(GameHelper.randVisual.NextFloat(0f, 2f), 10f);
-				e.Velocity = Util.RectVector(dir, speed);
+				e.Position = Position - Velocity * 0.5f + Util.RectVector(GameHelper.randVisual.NextFloat(0f, 2f), 10f);
+				e.Velocity = Util.RectVector(dir, Speed);
 				GameHelper.AddNewEffect(EffectType.Particle, ref (e._effect));
 			}
 		}

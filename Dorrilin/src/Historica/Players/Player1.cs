@@ -54,10 +54,9 @@ namespace Dorrilin.Historica.Players
             ushort power = (ushort)TextParam.Get<int>("自機弾.バリア.攻撃力");
             // Per-frame angle step, scaled by ShieldRotation (1 or -1) to pick the turn direction.
             float rotationStep = 2.0f / TextParam.Get<int>("自機弾.バリア.回転時間") * ShieldRotation;
-            PlayerShotType type = PlayerShotType.Barrier;
                 // The barrier is passed its start direction in Velocity.X and its angle step in
                 // Velocity.Y; Barrier.Construct reads Velocity.X as its Rotation.
-                GameHelper.AddNewPlayerShot(type, Position, new Vector2(direction, rotationStep), power, UniqueID);
+                GameHelper.AddNewPlayerShot(PlayerShotType.Barrier, Position, new Vector2(direction, rotationStep), power, UniqueID);
         }
 
 

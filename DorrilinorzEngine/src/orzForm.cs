@@ -67,7 +67,7 @@ namespace Dorrilin.orzEngine
       {
         case 274: /* WM_SYSCOMMAND */
           // Windows uses the low four bits internally, so only the rest identifies the command.
-          switch (m.WParam.ToInt64() & 65520) // mask out the last 4 digit
+          switch (m.WParam.ToInt64() & 0xFFF0) // mask out the last 4 digit
           {
             // Returning without calling the base keeps Alt or F10 from entering the menu loop,
             // which would stall the game.

@@ -258,7 +258,7 @@ namespace Dorrilin
                     {
                         switch (level)
                         {
-                            case 0:
+                            case (int)Stages.Level.basic:
                                 // Score and ratio change together, and only when the new score is
                                 // strictly higher. State is raised separately, even when the score
                                 // was not beaten.
@@ -273,7 +273,7 @@ namespace Dorrilin
                                     StageScore[i].Basic.state = valueState;
                                 }
                                 break;
-                            case 1:
+                            case (int)Stages.Level.senior:
                             default:
                                 if (StageScore[i].Senior.score < value)
                                 {
@@ -286,7 +286,7 @@ namespace Dorrilin
                                     StageScore[i].Senior.state = valueState;
                                 }
                                 break;
-                            case 2:
+                            case (int)Stages.Level.advanced:
                                 if (StageScore[i].Advanced.score < value)
                                 {
                                     StageScore[i].Advanced.score = value;
@@ -309,18 +309,18 @@ namespace Dorrilin
                 newScore.name = name;
                 switch (level)
                 {
-                    case 0:
+                    case (int)Stages.Level.basic:
                         newScore.Basic.score = value;
                         newScore.Basic.ratio = ratio;
                         newScore.Basic.state = valueState;
                         break;
-                    case 1:
+                    case (int)Stages.Level.senior:
                     default:
                         newScore.Senior.score = value;
                         newScore.Senior.ratio = ratio;
                         newScore.Senior.state = valueState;
                         break;
-                    case 2:
+                    case (int)Stages.Level.advanced:
                         newScore.Advanced.score = value;
                         newScore.Advanced.ratio = ratio;
                         newScore.Advanced.state = valueState;
@@ -340,12 +340,12 @@ namespace Dorrilin
                     {
                         switch (level)
                         {
-                            case 0:
+                            case (int)Stages.Level.basic:
                                 return StageScore[i].Basic.score;
-                            case 1:
+                            case (int)Stages.Level.senior:
                             default:
                                 return StageScore[i].Senior.score;
-                            case 2:
+                            case (int)Stages.Level.advanced:
                                 return StageScore[i].Advanced.score;
                         }
                     }
@@ -361,12 +361,12 @@ namespace Dorrilin
                     {
                         switch (level)
                         {
-                            case 0:
+                            case (int)Stages.Level.basic:
                                 return StageScore[i].Basic.ratio;
-                            case 1:
+                            case (int)Stages.Level.senior:
                             default:
                                 return StageScore[i].Senior.ratio;
-                            case 2:
+                            case (int)Stages.Level.advanced:
                                 return StageScore[i].Advanced.ratio;
                         }
                     }
@@ -382,12 +382,12 @@ namespace Dorrilin
                     {
                         switch (level)
                         {
-                            case 0:
+                            case (int)Stages.Level.basic:
                                 return StageScore[i].Basic.state;
-                            case 1:
+                            case (int)Stages.Level.senior:
                             default:
                                 return StageScore[i].Senior.state;
-                            case 2:
+                            case (int)Stages.Level.advanced:
                                 return StageScore[i].Advanced.state;
                         }
                     }

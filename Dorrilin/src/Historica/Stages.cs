@@ -88,7 +88,7 @@ namespace Dorrilin.Historica
 		/// <summary>
 		/// レベルのインデックス  0 -> 初級,  1 -> 中級, 2 -> 上級
 		/// </summary>
-		private int _levelCursor = 1;
+		private int _levelCursor = (int)Level.senior;
 		public int LevelCursor { get { return _levelCursor; } set { _levelCursor = value; } }
 
 		/// <summary>
@@ -166,10 +166,10 @@ namespace Dorrilin.Historica
 		{
 			switch (_levelCursor)
 			{
-			case 0:
+			case (int)Level.basic:
 				return Current.basic;
 
-			case 2:
+			case (int)Level.advanced:
 				return Current.advanced;
 
 			default:

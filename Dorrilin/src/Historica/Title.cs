@@ -192,7 +192,7 @@ namespace Dorrilin.Historica
 
                             // Each level row is 160 units lower than the one above: 880, 1040 and
                             // 1200.
-                            float top = 880.0f + i * 160;
+                            float top = 880.0f + i * levStep;
 
                             text.Geometry = new System.Drawing.RectangleF(150, top, 300, 30);
                             text.Color = (i == Stages.Instance.LevelCursor) ? levCol[i] : new ColorValue(0.5f, 0.5f, 0.5f, 1.0f);

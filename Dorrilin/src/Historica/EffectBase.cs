@@ -109,8 +109,8 @@ namespace Dorrilin.Historica
 		/// <summary>ラジアン角<br/>Unsafeのfloat型</summary>
 		[FieldOffset( 16 )]
 		public float Direction;
-		[FieldOffset( 20 )]
 		/// <summary>Unsafeのfloat型</summary>
+		[FieldOffset( 20 )]
 		public float Speed;
 
 		/// <summary>実体の場合は絶対値、ゴーストの場合はオフセット<br/>Unsafeのbool型</summary>

@@ -518,8 +518,8 @@ namespace Dorrilin.Historica
 			float LeftPos = -margin;
 			float RightPos = GameHelper.ScreenSize.X + margin;
 			// The top edge moves up by DisplayOffset. The range spans two screen heights plus both
-			// margins. For example, with ScreenSize.Y 600, margin 100 and DisplayOffset 0, Y may
-			// run from -100 to 1300.
+			// margins. For example, with ScreenSize.Y 1600, margin 100 and DisplayOffset 0, Y may
+			// run from -100 to 3300.
 			float TopPos = -margin - GameHelper.GetStage().DisplayOffset;
 			float BottomPos = TopPos + GameHelper.ScreenSize.Y * 2.0f + margin * 2.0f;
 

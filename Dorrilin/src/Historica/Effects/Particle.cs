@@ -11,8 +11,8 @@ namespace Dorrilin.Historica.Effects {
 		}
 
 		public override CommitResult Commit() {
-			// The particle lives 10 frames, ages 0 through 9. The test needs Age to pass exactly
-			// 10.
+			// The particle lives 10 frames, ages 0 through 9. The check is exact equality, so Age
+			// must reach exactly 10.
 			if (Age == 10) return CommitResult.DropByEscape;
 			return CommitResult.ContinueExisting;
 		}

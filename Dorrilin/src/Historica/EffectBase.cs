@@ -448,7 +448,7 @@ namespace Dorrilin.Historica
 
 		#region プロパティ
 		/// <summary>このエフェクトの管理情報</summary>
-		public EffectHeader _header
+		public EffectHeader Header
 		{
 			get
 			{
@@ -469,7 +469,7 @@ namespace Dorrilin.Historica
 		{
 			get
 			{
-				return _header.Type;
+				return Header.Type;
 			}
 		}
 		/// <summary>エフェクトのX座標</summary>
@@ -640,7 +640,7 @@ namespace Dorrilin.Historica
 				if ( GhostOffsetAbsolute )
 				{
 					// この時だけ、自分を参照
-					GhostTargetID = _header.UniqueID;
+					GhostTargetID = Header.UniqueID;
 
 					// 前のエフェクトの情報を取り出す
 					Effect ghost; // ゴーストの情報

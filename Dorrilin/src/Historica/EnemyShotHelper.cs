@@ -18,13 +18,13 @@ namespace Dorrilin.Historica
 		public abstract void Update();
 		public abstract void SetCollision();
 
-		public EnemyShotHeader _header { get { return Stage._EnemyShotHeaders[_enemyShot.UniqueID]; } }
+		public EnemyShotHeader Header { get { return Stage._EnemyShotHeaders[_enemyShot.UniqueID]; } }
 
 		#region 値の取得・設定
 
 		protected override ObjectType ObjectType { get { return ObjectType.EnemyShot; } }
 
-		protected EnemyShotType Type { get { return _header.Type; } }
+		protected EnemyShotType Type { get { return Header.Type; } }
 
 		protected float X { get { return _enemyShot.X; } set { _enemyShot.X = value; } }
 		protected float Y { get { return _enemyShot.Y; } set { _enemyShot.Y = value; } }
@@ -135,7 +135,7 @@ namespace Dorrilin.Historica
 				//元の敵の更新メソッドを呼び出す場合
 				if (GhostOffsetAbsolute) {
 					//UniqueIDは一応Getter経由で。
-					GhostTargetID = _header.UniqueID;
+					GhostTargetID = Header.UniqueID;
 					EnemyShot ghostTarget;
 					//GhostTargetIDをターゲットにゴーストを作れるか
 					if (GameHelper.QueryGhostTargetInfo(out ghostTarget, ref this._enemyShot)) {

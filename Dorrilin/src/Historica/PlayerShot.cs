@@ -280,7 +280,7 @@ namespace Dorrilin.Historica
 		/// <summary>
 		/// この弾のヘッダ
 		/// </summary>
-		public PlayerShotHeader _header
+		public PlayerShotHeader Header
 		{
 			get
 			{
@@ -309,7 +309,7 @@ namespace Dorrilin.Historica
         /// </summary>
         protected PlayerShotType Type
         {
-            get { return _header.Type; }
+            get { return Header.Type; }
         }
 
         /// <summary>

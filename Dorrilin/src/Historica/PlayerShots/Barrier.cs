@@ -30,7 +30,7 @@ namespace Dorrilin.Historica.PlayerShots
             }
             else
             {
-                Player playerStatus = GameHelper.GetPlayer(_header.ParentID);
+                Player playerStatus = GameHelper.GetPlayer(Header.ParentID);
                 Position = playerStatus.Position;
                 // When the owner releases the barrier key or dies, Mode becomes 2 and Commit drops
                 // the barrier that frame.
@@ -91,7 +91,7 @@ namespace Dorrilin.Historica.PlayerShots
                 }
             if (result != CommitResult.ContinueExisting)
             {
-                Player player = GameHelper.GetPlayer(_header.ParentID);
+                Player player = GameHelper.GetPlayer(Header.ParentID);
             }
             return result;
         }
